@@ -1,0 +1,102 @@
+using System;
+using System.Runtime.Remoting.Messaging;
+using System.Web.Caching;
+using System.Web;
+using ralmeVio.DataCore;
+using ralmeVio.CMS.Data.DataContext;
+using System.Configuration;
+using ralmeVio.DataCore.Repository;
+using ralmeVio.CMS.Data.Entities;
+using System.IO;
+
+namespace ralmeVio.CMS.Data
+{
+    public sealed class CacheUtil : CacheUtil<DataCMSDataContext>
+    {
+        static public int SiteId
+        {
+            get
+            {
+                // CallContext keeps the site id per logical call; when nothing is set it defaults
+                // to 0, which then names the file Site_0.cache.
+                if (CallContext.GetData("THREAD_CONTEXT_CMS_CacheUtil_SiteID") == null)
+                    CallContext.SetData("THREAD_CONTEXT_CMS_CacheUtil_SiteID", 0);
+
+                return (int)CallContext.GetData("THREAD_CONTEXT_CMS_CacheUtil_SiteID");
+            }
+            set
+            {
+                CallContext.SetData("THREAD_CONTEXT_CMS_CacheUtil_SiteID", value);
+            }
+        }
+
+        private static string StorageFile
+        {
+            get {
+                string dir = string.Empty;
+                if (HttpContext.Current != null)
+                    dir = HttpContext.Current.Server.MapPath(string.Format("{0}/Site_{1}.cache", ConfigurationManager.AppSettings["CMS_CacheDependencyFolder"], SiteId));
+                else
+                {
+                    string configKey = "CMS_CacheDependencyFolder";
+                    // Outside a web request, a machine-specific setting takes priority, falling
+                    // back to the general local folder setting.
+                    string folder = ConfigurationManager.AppSettings[configKey + "_Local_" + System.Environment.MachineName];
+                    if (string.IsNullOrEmpty(folder)) folder = ConfigurationManager.AppSettings[configKey + "_Local"];
+                    dir = string.Format("{0}\\Site_{1}.cache", folder, SiteId);
+                }
+
+                try
+                {
+                    // The file is created empty if absent so it exists before it is used as a
+                    // dependency; creation errors are logged and the path is still returned.
+                    if (!File.Exists(dir))
+                        File.Create(dir).Dispose();
+                }
+                catch (Exception ex)
+                {
+                    ObjectDumper.Error(ex);
+                }
+                return dir;
+            }
+        }
+
+        public CacheUtil()
+            : this(StorageFile)
+        { }
+
+        public CacheUtil(string fileName)
+            : base(fileName)
+        { }
+
+        public override void RemoveFromCache(string name)
+        {
+            base.RemoveFromCache(name);
+            // The file is rewritten after the entry is removed, so anything depending on the file
+            // is invalidated as well.
+            RefreshStorageFile();
+        }
+
+        private void RefreshStorageFile()
+        {
+            try
+            {
+
+                using (StreamWriter sw = new StreamWriter(StorageFile, true))
+                {
+                    // Appending a timestamp changes the file on every clear, even when the name
+                    // was not cached.
+                    sw.WriteLine(string.Format("Cache Cleared: {0}", DateTime.Now));
+                    sw.Flush();
+                    sw.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                ObjectDumper.Error(ex);
+            }
+        }
+
+    }
+
+}
