@@ -484,6 +484,21 @@ namespace ralmeVio.CMS.Data.Entities
 		}
 
 		/// <summary>
+		/// The templates that are not custom, and the custom ones packaged for this owner (same
+		/// OwnerId and IsAgent, and same Code when a code is given), by ascending Weight.
+		/// </summary>
+		public static List<PropertyWebsiteTemplate> List(int? ownerId, bool isAgent, string code) {
+			var f = new Factory();
+			var result = from pwt in f.FactoryContext.PropertyWebsiteTemplates
+				where !pwt.CustomTemplate || pwt.CustomPWTemplatePackages.Any(p => p.CustomPWTemplate_Owner.OwnerId == ownerId
+					&& p.CustomPWTemplate_Owner.IsAgent == isAgent && (code == null || code == string.Empty || p.CustomPWTemplate_Owner.Code == code))
+				orderby pwt.Weight
+				select pwt;
+
+			return result.ToList();
+		}
+
+		/// <summary>
 		/// Returns null when no row has this id.
 		/// </summary>
 		public static PropertyWebsiteTemplate Get(int id) {

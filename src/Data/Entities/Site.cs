@@ -1283,7 +1283,7 @@ namespace ralmeVio.CMS.Data.Entities
             if (site.DefaultPageId.HasValue)
                 defaultPageId = site.DefaultPageId.Value;
 
-            List<SiteAlias> aliases = SiteAlias.List(sid);
+            List<SiteAlias> aliases = Entities.SiteAlias.List(sid);
             foreach (SiteAlias alias in aliases)
             {
                 Factory<Data.DataContext.DataCMSDataContext>.Remove(alias);
