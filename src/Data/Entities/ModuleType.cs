@@ -924,7 +924,7 @@ namespace ralmeVio.CMS.Data.Entities
             cache.RemoveFromCache(key);
 
             ModuleType retVal;
-            retVal = cache.GetFromCache(key, () => Factory<DataCMSDataContext>.GetEntityOrNew<ModuleType, int>(moduleId));
+            retVal = Factory<DataCMSDataContext>.GetEntityOrNew<ModuleType, int>(moduleId);
             retVal.Name = name;
             // AssemblyName always receives the same value as Name; there is no separate parameter
             // for it.
@@ -957,9 +957,9 @@ namespace ralmeVio.CMS.Data.Entities
         /// </summary>
         static public void DelModuleTypeById(int iId)
         {
-            // Looks the row up through the cache. A missing id leaves the caches and the database
-            // untouched.
-            ModuleType mt = GetModuleById(iId);
+            // Looks the row up in this request's context, not the cache, so it can be removed. A
+            // missing id leaves the caches and the database untouched.
+            ModuleType mt = GetModuleByIdNoCache(iId);
             if((mt != null))
             {
                 var cache = new CacheUtil();
