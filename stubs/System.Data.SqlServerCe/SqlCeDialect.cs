@@ -20,6 +20,7 @@ namespace System.Data.SqlServerCe
             NationalLiterals(tree);
             RewriteApply(tree, tree);
             RewriteTop(tree);
+            CharacterLengths(tree);
             RewriteFunctions(tree);
             RewriteCreateTable(tree);
             new Concatenation(parameterKinds ?? new Dictionary<string, ValueKind>()).Process(tree);
@@ -243,8 +244,8 @@ namespace System.Data.SqlServerCe
             ["NEWID"] = a => "randomblob(16)",
             // LEN(s): characters without trailing blanks, as SQL Server counts them; SQLite: length(rtrim(s, ' ')).
             ["LEN"] = a => "length(rtrim(" + a[0] + ", ' '))",
-            // DATALENGTH(s): bytes, 2 per character of an NVarChar (LINQ to SQL divides by 2 for the full length).
-            ["DATALENGTH"] = a => "(CASE WHEN typeof(" + a[0] + ") = 'text' THEN 2 * length(" + a[0] + ") ELSE length(" + a[0] + ") END)",
+            // DATALENGTH(s): bytes, 1 per character of a VarChar, or of binary (NVarChar: see CharacterLengths): length(s).
+            ["DATALENGTH"] = a => "length(" + a[0] + ")",
             // CHARINDEX(find, s [, start]): instr(s, find), case-insensitive like SQL Server Compact's collation.
             ["CHARINDEX"] = a => a.Count == 2
                 ? "instr(lower(" + a[1] + "), lower(" + a[0] + "))"
@@ -281,6 +282,20 @@ namespace System.Data.SqlServerCe
             // DATEDIFF(part, a, b): boundaries crossed, from unix seconds (see DateDiff).
             ["DATEDIFF"] = a => DateDiff(a[0], a[1], a[2]),
         };
+
+        // DATALENGTH(s) / 2: LINQ to SQL's length of an NVarChar (2 bytes a character; a VarChar's is DATALENGTH(s)
+        // alone, as in String.LastIndexOf on a VarChar column). SQLite's length(s) counts characters: drop the "/ 2".
+        private static void CharacterLengths(List<Node> list)
+        {
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (list[i].Kids != null) { CharacterLengths(list[i].Kids); continue; }
+                int g = list[i].IsWord("DATALENGTH") ? SqlTokens.Next(list, i + 1) : -1;
+                int slash = g >= 0 && list[g].Kids != null ? SqlTokens.Next(list, g + 1) : -1;
+                int two = slash >= 0 && list[slash].Is("/") ? SqlTokens.Next(list, slash + 1) : -1;
+                if (two >= 0 && list[two].Kind == K.Num && list[two].Text == "2") list.RemoveRange(g + 1, two - g);
+            }
+        }
 
         private static void RewriteFunctions(List<Node> list)
         {

@@ -686,11 +686,10 @@ namespace ralmeVio.CMS.Data.Entities
                 data = System.DateTime.Now.Date;
 
             var factory = new Factory();
-            // Runs from the first of the month to its last day. The upper bound compares the full
-            // date and time against midnight of that last day. For March this means events on
-            // March 31 match only if they fall exactly at 00:00.
+            // Runs from the first of the month to its last day, both compared by date alone, so
+            // events at any time of the last day match.
             var data1 = factory.FactoryContext.Events.AddCriteriaTree(searchCriteria, true).Where(n => n.EventDate.Date >= new DateTime(data.Year, data.Month, 1) &&
-                                                                                                       n.EventDate <= new DateTime(data.Year, data.Month, 1).AddMonths(1).AddDays(-1));
+                                                                                                       n.EventDate.Date <= new DateTime(data.Year, data.Month, 1).AddMonths(1).AddDays(-1));
             return data1.ToList();
         }
 

@@ -621,10 +621,8 @@ namespace ralmeVio.CMS.Data.Entities
             {
                 cmsDataContext.FactoryContext.Resources.InsertOnSubmit(this);
 
-                // The last byte of the uploaded content is dropped before storing, so Size records
-                // the trimmed length. For a 1,000-byte upload, 999 bytes are stored and Size is
-                // 999. Empty content makes the array length -1 and throws.
-                byte[] byTempContentBinary = new byte[this.FileContent.Length - 1];
+                // The uploaded content is copied whole, and Size records its length in bytes.
+                byte[] byTempContentBinary = new byte[this.FileContent.Length];
                 Array.Copy(this.FileContent.ToArray(), byTempContentBinary, byTempContentBinary.Length);
                 this.FileContent = new Binary(byTempContentBinary);
 
