@@ -99,7 +99,7 @@ namespace ralmeVio.CMS
                     LoginDate = System.DateTime.Now,
                     SessionID = HttpContext.Current.Session.SessionID,
                     IP = HttpContext.Current.Request.ServerVariables["REMOTE_HOST"],
-                    UserAgent = HttpContext.Current.Request.UserHostAddress,
+                    UserAgent = HttpContext.Current.Request.UserAgent,
                     Browser = information
                 };
 

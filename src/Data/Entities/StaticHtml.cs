@@ -731,8 +731,8 @@ namespace ralmeVio.CMS.Data.Entities
         public static void ReplaceCreatedBy(int userId, int usedToReplaceCurrentUser)
         {
             var factory = new Factory();
-            // A row matches if the user is either its author or its modifier, and both fields are
-            // then replaced.
+            // A row matches if the user is either its author or its modifier; only the matching
+            // field is replaced.
             var staticHtmls = factory.FactoryContext.M_StaticHtmls.Where(sh => sh.Author.Id == userId || sh.Modifier.Id == userId).ToList();
             foreach (var item in staticHtmls)
             {
@@ -741,8 +741,8 @@ namespace ralmeVio.CMS.Data.Entities
                 User user = User.GetUserById(usedToReplaceCurrentUser);
                 if (user != null)
                 {
-                    item.AuthorId = usedToReplaceCurrentUser;
-                    item.ModifierId = usedToReplaceCurrentUser;
+                    if (item.AuthorId == userId) item.AuthorId = usedToReplaceCurrentUser;
+                    if (item.ModifierId == userId) item.ModifierId = usedToReplaceCurrentUser;
                 }
                 else
                 {
