@@ -423,10 +423,11 @@ namespace ralmeVio.CMS.Data.Entities
                 if (result.Resource != null) Factory<DataCMSDataContext>.Remove(result.Resource);
             }
 
-            // The node and its uploaded file go in the same pending delete, and nothing is written
-            // until SubmitChanges is called.
+            // The node and its uploaded file go in the same pending delete, written by
+            // SubmitChanges; the file's stored bytes are deleted from the file store at once.
             Factory<DataCMSDataContext>.Remove(dsg);
             if (dsg.Resource != null) Factory<DataCMSDataContext>.Remove(dsg.Resource);
+            ralmeVio.Files.Data.Entities.Resource.Delete(dsg.ResourceId);
         }
 
         public static void Save(DesignView dsg)

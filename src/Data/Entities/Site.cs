@@ -280,11 +280,7 @@ namespace ralmeVio.CMS.Data.Entities
 			}
 		}
 		
-		/// <summary>
-		/// The mapping says NOT NULL while the property is nullable, so a null value is likely
-		/// rejected at submit.
-		/// </summary>
-		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="defaultPageId", DbType="Int NOT NULL")]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="defaultPageId", DbType="Int")]
 		public int? DefaultPageId
 		{
 			get
@@ -1204,7 +1200,7 @@ namespace ralmeVio.CMS.Data.Entities
         /// <summary>
         /// Creates the site when siteId has no row, otherwise updates it. A templateId that does
         /// not parse leaves tid at 0 before the template lookup. A defaultPageId of null or 0
-        /// leaves the stored default page unchanged. insertTime is never assigned to the site. Each
+        /// leaves the stored default page unchanged. insertTime is stored for a new site only. Each
         /// property setter records its old and new value through the action log before
         /// SubmitChanges.
         /// </summary>
@@ -1235,6 +1231,7 @@ namespace ralmeVio.CMS.Data.Entities
             site.HideFromLinksPage = hideFromLinksPage;
             site.LogoId = logoId;
             site.UpdateTimeStamp = updateTime;
+            if (site.Id == 0) site.InsertTimeStamp = insertTime;
 
             // Changes are submitted before Save, so a new site already has its identity Id when
             // Save passes it to SetObjectId.
@@ -1265,9 +1262,9 @@ namespace ralmeVio.CMS.Data.Entities
         /// <summary>
         /// Deletes a site in stages, each followed by SubmitChanges: aliases, then page sections,
         /// then site settings, then listing templates, then the site row. A failure partway leaves
-        /// the stages already submitted in place. The site is read through the cache, so a stale
-        /// cached entry supplies the default page id and Id used here. A non-numeric siteId throws
-        /// at int.Parse before anything is removed.
+        /// the stages already submitted in place. The site and its pages are read from the database,
+        /// not the cache, so they can be removed. A non-numeric siteId throws at int.Parse before
+        /// anything is removed.
         /// </summary>
         public static void DeleteSite(string siteId)
         {
@@ -1279,7 +1276,7 @@ namespace ralmeVio.CMS.Data.Entities
             CacheUtil cache = new CacheUtil();
 
             int sid = int.Parse(siteId);
-            Site site = GetSiteById(sid);
+            Site site = GetSiteByIdNoCache(sid);
             if (site.DefaultPageId.HasValue)
                 defaultPageId = site.DefaultPageId.Value;
 
@@ -1291,7 +1288,7 @@ namespace ralmeVio.CMS.Data.Entities
             }
             Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();
 
-            pages = Page.GetPagesBySite(sid);
+            pages = Page.GetPagesBySiteNoCache(sid);
 
             foreach (Page page in pages)
             {
@@ -1311,7 +1308,7 @@ namespace ralmeVio.CMS.Data.Entities
                 }
                 // The default page is kept while its sections are removed, so the site row, which
                 // still references it through DefaultPageId, can be removed first without breaking
-                // that reference.
+                // that reference; the page itself is removed after the site row, below.
                 if (page.Id != defaultPageId)
                     Factory<Data.DataContext.DataCMSDataContext>.Remove(page);
 
@@ -1345,6 +1342,9 @@ namespace ralmeVio.CMS.Data.Entities
 
             Factory<Data.DataContext.DataCMSDataContext>.Remove(site); 
             Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();  
+            foreach (Page page in pages.Where(p => p.Id == defaultPageId))
+                Factory<Data.DataContext.DataCMSDataContext>.Remove(page);
+            Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();
                   
             cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteId));
         }

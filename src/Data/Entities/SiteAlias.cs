@@ -679,8 +679,8 @@ namespace ralmeVio.CMS.Data.Entities
 
         public static SiteAlias GetSitesAliasByID(int siteAliasId)
         {
-            // This returns a new, unpersisted instance when the id is not found, rather than null,
-            // so the null check in DeleteSiteAlias may never take effect.
+            // This returns a new, unpersisted instance with Id 0 when the id is not found, rather
+            // than null.
             return Factory<DataCMSDataContext>.GetEntityOrNewNotForPersistence<SiteAlias, int>(siteAliasId);
         }
 
@@ -798,7 +798,7 @@ namespace ralmeVio.CMS.Data.Entities
         {
             SiteAlias siteAlias = GetSitesAliasByID(siteAliasId);
 
-            if (siteAlias != null)
+            if (siteAlias.Id != 0)
             {
                 Factory<DataCMSDataContext>.Remove(siteAlias);
                 Factory<DataCMSDataContext>.SubmitChanges();
