@@ -438,7 +438,7 @@ namespace ralmeVio.CMS.Data.Entities
             AdminPageModel retVal;
 
             CacheUtil cache = new CacheUtil();
-            string cacheKey = string.Format("{0}_PageId:{1}", typeof(AdminPageModel).FullName, adminPageId);
+            string cacheKey = string.Format("{0}_PageId:{1}_SiteId:{2}", typeof(AdminPageModel).FullName, adminPageId, siteId);
             retVal = cache.GetFromCache(cacheKey, () =>
             {
                 AdminPage adminPage = ralmeVio.DataCore.Factory<DataCMSDataContext>.GetEntity<AdminPage, int>(adminPageId);
@@ -707,15 +707,25 @@ namespace ralmeVio.CMS.Data.Entities
             Factory<DataCMSDataContext>.SubmitChanges();
 
             CacheUtil cache = new CacheUtil();
-            string cacheKey = string.Format(string.Format("{0}_PageId:{1}", typeof(AdminPage).FullName, this.Id));
-            // When SiteId is null, string.Format renders it as empty, giving keys that end in
-            // "_SiteId:" and "AdminPagesAlias_".
-            string cacheKeySiteSpecific = string.Format(string.Format("{0}_SiteId:{1}", typeof(AdminPage).FullName, this.SiteId));
+            string cacheKey = string.Format(string.Format("{0}_PageId:{1}_", typeof(AdminPageModel).FullName, this.Id));
+            // A shared page (SiteId null) is listed under "_SiteId:null", and its alias key
+            // "AdminPagesAlias_" is the start of every site's map, which all hold it.
+            string cacheKeySiteSpecific = string.Format(string.Format("{0}_SiteId:{1}", typeof(AdminPage).FullName, this.SiteId?.ToString() ?? "null"));
             string cacheKeyAlias = string.Format("AdminPagesAlias_{0}", this.SiteId);
 
-            cache.RemoveFromCache(cacheKey);
+            RemoveFromCacheStartingWith(cache, cacheKey);
             cache.RemoveFromCache(cacheKeySiteSpecific);
-            cache.RemoveFromCache(cacheKeyAlias);
+            RemoveFromCacheStartingWith(cache, cacheKeyAlias);
+        }
+
+        /// <summary>
+        /// Removes every cached entry whose key starts with prefix: the page model of each site, the
+        /// alias maps, or (AdminSetting) the settings of each site.
+        /// </summary>
+        internal static void RemoveFromCacheStartingWith(CacheUtil cache, string prefix)
+        {
+            foreach (string key in System.Web.HttpRuntime.Cache.Cast<DictionaryEntry>().Select(e => (string)e.Key).Where(k => k.StartsWith(prefix)).ToList())
+                cache.RemoveFromCache(key);
         }
 
         /// <summary>
@@ -740,12 +750,12 @@ namespace ralmeVio.CMS.Data.Entities
             CacheUtil cache = new CacheUtil();
             // existingAdmin keeps its Id and SiteId after removal, so the same keys as in Save can
             // be rebuilt.
-            string cacheKey = string.Format("{0}_PageId:{1}", typeof(AdminPage).FullName, existingAdmin.Id);
-            string cacheKeySiteSpecific = string.Format("{0}_SiteId:{1}", typeof(AdminPage).FullName, existingAdmin.SiteId);
+            string cacheKey = string.Format("{0}_PageId:{1}_", typeof(AdminPageModel).FullName, existingAdmin.Id);
+            string cacheKeySiteSpecific = string.Format("{0}_SiteId:{1}", typeof(AdminPage).FullName, existingAdmin.SiteId?.ToString() ?? "null");
             string cacheKeyAlias = string.Format("AdminPagesAlias_{0}", existingAdmin.SiteId);
-            cache.RemoveFromCache(cacheKey);
+            RemoveFromCacheStartingWith(cache, cacheKey);
             cache.RemoveFromCache(cacheKeySiteSpecific);
-            cache.RemoveFromCache(cacheKeyAlias);
+            RemoveFromCacheStartingWith(cache, cacheKeyAlias);
         }
     }
 }

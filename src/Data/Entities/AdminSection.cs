@@ -495,6 +495,7 @@ namespace ralmeVio.CMS.Data.Entities
             // assigned first, and PageId and ModuleTypeId go through setters that throw if the
             // related references are already loaded.
             var s = Factory<DataCMSDataContext>.GetEntityOrNew<AdminSection, int>(adminSectionId);
+            int previousPageId = s.PageId;
             s.Position = position;
             s.Title = title;
             s.ShowTitle = showTitle;
@@ -504,9 +505,9 @@ namespace ralmeVio.CMS.Data.Entities
             Factory<DataCMSDataContext>.SubmitChanges();
 
             var cu = new CacheUtil();
-            // Only the new page's key is cleared. If pageId moved the section, the old page's
-            // cached list still holds it until that page is written again.
+            // Both pages' lists are cleared, so a section moved to pageId leaves the old page's list.
             cu.RemoveFromCache(typeof(AdminSection).FullName + "_" + pageId);
+            cu.RemoveFromCache(typeof(AdminSection).FullName + "_" + previousPageId);
 
         }
 

@@ -380,9 +380,12 @@ namespace ralmeVio.CMS.Data.Entities
 			var cacheKey = string.Empty;
 
 			// A setting with both SiteId and SectionId set matches no branch, so the empty key is
-			// passed to RemoveFromCache.
+			// passed to RemoveFromCache. An application setting is also merged into every site's list.
 			if (SiteId == null && SectionId == null)
+			{
 				cacheKey = string.Format("ApplicationSettings_{0}", typeof(AdminSetting).FullName);
+				AdminPage.RemoveFromCacheStartingWith(cacheUtil, string.Format("{0}_SiteId", typeof(AdminSetting).FullName));
+			}
 			else if (SiteId != null && SectionId == null)
 				cacheKey = string.Format("{0}_SiteId{1}", typeof(AdminSetting).FullName, SiteId);
 			else if (SiteId == null && SectionId != null)
@@ -412,7 +415,10 @@ namespace ralmeVio.CMS.Data.Entities
 			var cacheKey = string.Empty;
 
 			if (baseObject.SiteId == null && baseObject.SectionId == null)
+			{
 				cacheKey = string.Format("ApplicationSettings_{0}", typeof(AdminSetting).FullName);
+				AdminPage.RemoveFromCacheStartingWith(cacheUtil, string.Format("{0}_SiteId", typeof(AdminSetting).FullName));
+			}
 			else if (baseObject.SiteId != null && baseObject.SectionId == null)
 				cacheKey = string.Format("{0}_SiteId{1}", typeof(AdminSetting).FullName, baseObject.SiteId);
 			else if (baseObject.SiteId == null && baseObject.SectionId != null)
