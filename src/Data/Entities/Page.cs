@@ -334,7 +334,7 @@ namespace ralmeVio.CMS.Data.Entities
 			}
 		}
 		
-		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="templateId", DbType="Int NOT NULL", UpdateCheck=UpdateCheck.Never)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="templateId", DbType="Int", UpdateCheck=UpdateCheck.Never)]
 		public System.Nullable<int> TemplateId
 		{
 			get
@@ -970,11 +970,10 @@ namespace ralmeVio.CMS.Data.Entities
     {
       Factory pFactory = new Factory();
       List<Page> retVal = new List<Page>();
-      // One ParentPageId is collected per child page, so a parent with several children is added
-      // to the list once per child.
+      // Each ParentPageId is collected once, so a parent with several children is listed once.
       var result = (from p in pFactory.FactoryContext.Pages
                     where p.SiteId == siteId && p.ParentPageId != null
-                    select p.ParentPageId).ToList();
+                    select p.ParentPageId).Distinct().ToList();
 
       foreach (int? pageId in result)
       {
@@ -1074,15 +1073,16 @@ namespace ralmeVio.CMS.Data.Entities
         public static void SwapPagesPosition(int sourcePageId, int destPageId)
         {
             // Position swap in one expression. With source 3 and dest 7, the inner assignment sets
-            // dest to 3 and yields 3, so source becomes 3 + 7 - 3 = 7. Both pages come from the
-            // cache, so the cached instances change before the submit.
-            Page sourcePage = Page.GetPageById(sourcePageId);
-            Page destPage = Page.GetPageById(destPageId);
+            // dest to 3 and yields 3, so source becomes 3 + 7 - 3 = 7. Both pages are read in this
+            // request's context, so the submit writes them, and Save clears their cache entries.
+            Page sourcePage = Page.GetPageByIdNoCache(sourcePageId);
+            Page destPage = Page.GetPageByIdNoCache(destPageId);
 
             // Swap position                            
             sourcePage.Position = sourcePage.Position + destPage.Position - (destPage.Position = sourcePage.Position);
 
-            Factory<DataCMSDataContext>.SubmitChanges();
+            sourcePage.Save();
+            destPage.Save();
         }
 
         /// <summary>
@@ -1092,8 +1092,8 @@ namespace ralmeVio.CMS.Data.Entities
         /// <param name="parentId"></param>
         public static void ChangePageParent(int pageId, int parentId)
         {
-            Page page = Page.GetPageById(pageId);
-            Page parentPage = Page.GetPageById(parentId);
+            Page page = Page.GetPageByIdNoCache(pageId);
+            Page parentPage = Page.GetPageByIdNoCache(parentId);
 
             // Pages may only be re-parented within their own site. Any other case throws a bare
             // Exception.
@@ -1103,7 +1103,7 @@ namespace ralmeVio.CMS.Data.Entities
             // This assigns the key, so it throws if ParentPage was already loaded on this
             // instance.
             page.ParentPageId = parentId;
-            Factory<DataCMSDataContext>.SubmitChanges();
+            page.Save();
         }
 
         /// <summary>
@@ -1306,9 +1306,9 @@ namespace ralmeVio.CMS.Data.Entities
         public static bool HaveSeoPages(int siteId)
         {
             Factory pFactory = new Factory();
-            // Only top-level pages, those with no parent, that have a section with static HTML
+            // Only top-level pages, those with parent 0, that have a section with static HTML
             // count here.
-            IQueryable<Section> con = pFactory.FactoryContext.Sections.Where(s => s.StaticHtmlId != null && s.Page.ParentPageId == null && s.Page.SiteId.Equals(siteId));
+            IQueryable<Section> con = pFactory.FactoryContext.Sections.Where(s => s.StaticHtmlId != null && s.Page.ParentPageId == 0 && s.Page.SiteId.Equals(siteId));
             con = con.Where(q => q.Page.ContentPageType == ContentPageType.SEOPage);
             return con.Any();
         }
@@ -1376,9 +1376,8 @@ namespace ralmeVio.CMS.Data.Entities
     public static PageType GetNextFreeSubpageType(int siteId)
     {
       Factory pFactory = new Factory();
-      // The highest page type used in the site is read. Max over a site with no pages has no value
-      // to return and fails.
-      PageType retVal = (PageType)pFactory.FactoryContext.Pages.Where(p => p.SiteId == siteId).Max(p => p.PageType);
+      // The highest subpage type used in the site is read; a site without subpages gives 0.
+      PageType retVal = (PageType)(pFactory.FactoryContext.Pages.Where(p => p.SiteId == siteId && p.PageType >= PageType.Subpage1 && p.PageType <= PageType.Subpage999).Max(p => (int?)p.PageType) ?? 0);
 
       // Values below 2001 mean no subpage type is in use yet. Otherwise the next one is max + 1,
       // so 2003 gives 2004.
@@ -1496,8 +1495,10 @@ namespace ralmeVio.CMS.Data.Entities
           cacheKey = string.Format("PagesAlias_Dictionary_{0}", selPages.SiteId);
           cache.RemoveFromCache(cacheKey);
 
-          // Sections and menu items that refer to the page are deleted before the page row itself.
+          // Sections, role grants and menu items that refer to the page are deleted before the
+          // page row itself.
           Section.DelSectionByPage(selPages.Id);
+          PageRole.DelPageRoleByPage(selPages.Id);
           MenuItem.DeleteByPageId(selPages.Id);
           Factory<DataCMSDataContext>.Remove(selPages);
           Factory<DataCMSDataContext>.SubmitChanges();
@@ -1521,6 +1522,7 @@ namespace ralmeVio.CMS.Data.Entities
         {
           PageRole.DelPageRoleByPage(p.Id);
           Section.DelSectionByPage(p.Id);
+          MenuItem.DeleteByPageId(p.Id);
           Factory<DataCMSDataContext>.Remove(p);
           Factory<DataCMSDataContext>.SubmitChanges();
         }
