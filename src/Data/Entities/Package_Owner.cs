@@ -261,9 +261,9 @@ namespace ralmeVio.CMS.Data.Entities
         public List<Screenflow> GetAvailable()
         {
             // Reads the lazily loaded Screenflows set of this entity and filters it in memory, so
-            // each call loads the whole set.
+            // each call loads the whole set. A session with no website yet is no usable credit.
             Factory factory = new Factory();
-            var screenFlows = Screenflows.Where(s => s.PropertyWebsite.Active);
+            var screenFlows = Screenflows.Where(s => s.PropertyWebsite != null && s.PropertyWebsite.Active);
             return screenFlows.ToList();
         }
         #endregion

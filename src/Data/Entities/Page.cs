@@ -261,11 +261,7 @@ namespace ralmeVio.CMS.Data.Entities
 			}
 		}
 		
-		/// <summary>
-		/// The CLR type is nullable but the column is declared NOT NULL, so a null parent cannot be
-		/// written to the row as mapped.
-		/// </summary>
-		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="parentPageId", DbType="Int NOT NULL", UpdateCheck=UpdateCheck.Never)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="parentPageId", DbType="Int NULL", UpdateCheck=UpdateCheck.Never)]
 		public System.Nullable<int> ParentPageId
 		{
 			get
@@ -334,7 +330,7 @@ namespace ralmeVio.CMS.Data.Entities
 			}
 		}
 		
-		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="templateId", DbType="Int NOT NULL", UpdateCheck=UpdateCheck.Never)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="templateId", DbType="Int NULL", UpdateCheck=UpdateCheck.Never)]
 		public System.Nullable<int> TemplateId
 		{
 			get

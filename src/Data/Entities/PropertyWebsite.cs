@@ -593,7 +593,7 @@ namespace ralmeVio.CMS.Data.Entities
             CacheUtil cacheUtil = new CacheUtil();
 
             // The key is per site, for example "..._SiteId7". It is built without StorageFile, so
-            // RefreshStorageFile plays no part in this entry.
+            // RefreshStorageFile plays no part in this entry; Save and Delete remove it instead.
             string cacheKey = string.Format("{0}_SiteId{1}", typeof(PropertyWebsite).FullName, siteId);
 
             List<PropertyWebsite> objList = cacheUtil.GetFromCache<List<PropertyWebsite>>(cacheKey, () =>
@@ -1364,6 +1364,7 @@ namespace ralmeVio.CMS.Data.Entities
             if (Id == 0) Factory.Insert(this);
             Factory.SubmitChanges();
             RefreshStorageFile();
+            new CacheUtil().RemoveFromCache(string.Format("{0}_SiteId{1}", typeof(PropertyWebsite).FullName, SiteId));
         }
 
         #region public static void Delete(int id)
@@ -1399,6 +1400,7 @@ namespace ralmeVio.CMS.Data.Entities
                     Factory.Remove(entity);
                     Factory.SubmitChanges();
                     RefreshStorageFile();
+                    new CacheUtil().RemoveFromCache(string.Format("{0}_SiteId{1}", typeof(PropertyWebsite).FullName, entity.SiteId));
                 }
             }
         }
