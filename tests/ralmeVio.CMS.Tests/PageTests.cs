@@ -37,7 +37,7 @@ namespace ralmeVio.CMS.Tests
         }
 
         /// <summary>A page saved as the admin pages save one: a new Page, then Save.</summary>
-        private static Page NewPage(Site site, string alias, PageType type, int position, int parentId = 0, int? templateId = null, ContentPageType content = ContentPageType.General)
+        private static Page NewPage(Site site, string alias, PageType type, int position, int? parentId = null, int? templateId = null, ContentPageType content = ContentPageType.General)
         {
             var page = new Page
             {
@@ -227,7 +227,7 @@ namespace ralmeVio.CMS.Tests
             Begin();
             Assert.Equal(new[] { a.Id, b.Id }, Page.GetPagesBySite(site.Id).Select(p => p.Id));
             Assert.Equal(1, Page.GetPageById(a.Id).Position);
-            Assert.Equal(0, Page.GetPageById(b.Id).ParentPageId);
+            Assert.Null(Page.GetPageById(b.Id).ParentPageId);
             Assert.Throws<Exception>(() => Page.ChangePageParent(a.Id, other.Id));
 
             Begin();

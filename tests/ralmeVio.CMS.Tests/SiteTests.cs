@@ -32,7 +32,7 @@ namespace ralmeVio.CMS.Tests
 
         private static int NewPage(int siteId, int templateId, string title, int position)
         {
-            var page = new Page { SiteId = siteId, TemplateId = templateId, Title = title, ParentPageId = 0, Position = position,
+            var page = new Page { SiteId = siteId, TemplateId = templateId, Title = title, Position = position,
                 PageType = PageType.Home, InsertTimeStamp = Noon, UpdateTimeStamp = Noon };
             page.Save();
             return page.Id;

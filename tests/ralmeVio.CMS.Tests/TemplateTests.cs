@@ -145,7 +145,7 @@ namespace ralmeVio.CMS.Tests
             Assert.Equal(new[] { "Main", "Right" }, template.TemplatePlaceHolders.Select(p => p.ContentPlaceHolderId).OrderBy(n => n));
 
             // Saving the template also saves its pages and placeholders.
-            var page = new Page { Title = "Home", ParentPageId = 0, SiteId = UniqueSiteId(), TemplateId = id, InsertTimeStamp = DateTime.Now, UpdateTimeStamp = DateTime.Now };
+            var page = new Page { Title = "Home", SiteId = UniqueSiteId(), TemplateId = id, InsertTimeStamp = DateTime.Now, UpdateTimeStamp = DateTime.Now };
             page.Save();
             Begin();
             Template.SaveChanges(id, "Renamed" + id, "~/H2", "");

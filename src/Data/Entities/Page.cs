@@ -261,11 +261,7 @@ namespace ralmeVio.CMS.Data.Entities
 			}
 		}
 		
-		/// <summary>
-		/// The CLR type is nullable but the column is declared NOT NULL, so a null parent cannot be
-		/// written to the row as mapped.
-		/// </summary>
-		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="parentPageId", DbType="Int NOT NULL", UpdateCheck=UpdateCheck.Never)]
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="parentPageId", DbType="Int NULL", UpdateCheck=UpdateCheck.Never)]
 		public System.Nullable<int> ParentPageId
 		{
 			get
@@ -1306,9 +1302,9 @@ namespace ralmeVio.CMS.Data.Entities
         public static bool HaveSeoPages(int siteId)
         {
             Factory pFactory = new Factory();
-            // Only top-level pages, those with parent 0, that have a section with static HTML
+            // Only top-level pages, those with no parent, that have a section with static HTML
             // count here.
-            IQueryable<Section> con = pFactory.FactoryContext.Sections.Where(s => s.StaticHtmlId != null && s.Page.ParentPageId == 0 && s.Page.SiteId.Equals(siteId));
+            IQueryable<Section> con = pFactory.FactoryContext.Sections.Where(s => s.StaticHtmlId != null && s.Page.ParentPageId == null && s.Page.SiteId.Equals(siteId));
             con = con.Where(q => q.Page.ContentPageType == ContentPageType.SEOPage);
             return con.Any();
         }

@@ -1173,13 +1173,13 @@ namespace ralmeVio.CMS.Data.Entities
         }
 
         /// <summary>
-        /// Root pages are those whose ParentPageId equals 0.
+        /// Root pages are those with no ParentPageId.
         /// </summary>
         public static List<Page> GetChildNodes(int siteId)
         {
             return ralmeVio.DataCore.Factory<Data.DataContext.DataCMSDataContext>.List<Page>(new List<Criteria> {                                                        
                                                  new Criteria { Key = "SiteId", Operand = Operand.EqualTo, Value = siteId },
-                                                 new Criteria { Key = "ParentPageId", Operand = Operand.EqualTo, Value = 0 }
+                                                 new Criteria { Key = "ParentPageId", Operand = Operand.EqualTo, Value = "NULL" }
                                                  });
         }
 
