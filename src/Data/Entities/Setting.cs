@@ -1062,6 +1062,7 @@ namespace ralmeVio.CMS.Data.Entities
                 fc.FactoryContext.Settings.InsertOnSubmit(this);
             }
             ralmeVio.DataCore.Factory<DataCMSDataContext>.SubmitChanges();
+            RemoveFromCache(this.Id, this.SectionId, this.SiteId);
             // The object id and log entries are set after the submit. The owning section and site
             // are then saved as well.
             this.SetObjectId(this.Id);
@@ -1090,8 +1091,9 @@ namespace ralmeVio.CMS.Data.Entities
         /// <param name="sectionId">pentru sectiuni = !null</param>
         private static void RemoveFromCache(Guid settingsId, int? sectionId, int? siteId)
         {
-            // The dependency files are rewritten first. Then three entries are dropped: globals,
-            // the given section and the given site. A null id clears a key with an empty suffix.
+            // The dependency files are rewritten first. Then the entries are dropped: globals,
+            // the given section and the given site, as Setting and as SettingModel lists. A null
+            // id clears a key with an empty suffix.
             RefreshStorageFile();
             CacheUtil cu = new CacheUtil();
             string key = string.Format("ApplicationSettings_{0}", typeof(Setting).FullName);
@@ -1100,6 +1102,9 @@ namespace ralmeVio.CMS.Data.Entities
             cu.RemoveFromCache(key);
             key = string.Format("{0}_SiteId{1}", typeof(Setting).FullName, siteId);
             cu.RemoveFromCache(key);
+            cu.RemoveFromCache(string.Format("{0}_SectionId{1}", typeof(SettingModel).FullName, sectionId));
+            cu.RemoveFromCache(string.Format("{0}_SectionSettings_SectionId:{1}", typeof(SettingModel).FullName, sectionId));
+            cu.RemoveFromCache(string.Format("{0}_SiteId{1}", typeof(SettingModel).FullName, siteId));
         }
 
         /// <summary>
@@ -1140,6 +1145,7 @@ namespace ralmeVio.CMS.Data.Entities
             Setting s = GetSettingOrNewBySiteIdAndKey(siteId, key);
             ralmeVio.DataCore.Factory<DataCMSDataContext>.Remove(s);
             ralmeVio.DataCore.Factory<DataCMSDataContext>.SubmitChanges();
+            RemoveFromCache(s.Id, null, siteId);
         }
         /// <summary>
         /// Delete section settings
