@@ -43,7 +43,7 @@ class Program
 
         // A page with a text section and its settings.
         Request();
-        var page = new Page { SiteId = site.Id, TemplateId = templateId, Title = "Welcome", PageAlias = "welcome", ParentPageId = 0,
+        var page = new Page { SiteId = site.Id, TemplateId = templateId, Title = "Welcome", PageAlias = "welcome",
             Position = 1, PageType = PageType.Home, InsertTimeStamp = DateTime.Now, UpdateTimeStamp = DateTime.Now };
         page.Save();
         Guid main = PlaceHolder.GetPlaceHolders(templateId).Single().Id;
