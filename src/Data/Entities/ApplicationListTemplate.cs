@@ -394,7 +394,7 @@ namespace ralmeVio.CMS.Data.Entities
         {
             List<ApplicationListTemplate> retVal;
             var cacheUtil = new CacheUtil();
-            retVal = cacheUtil.GetFromCache(String.Format("{0}_{1}", typeof(ApplicationListTemplate).FullName, siteId), () =>
+            retVal = cacheUtil.GetFromCache(String.Format("{0}_{1}_SiteVersion_{2}", typeof(ApplicationListTemplate).FullName, siteId, siteVersion), () =>
             {
                 return ListNoCache(siteId, siteVersion);
             });
@@ -457,9 +457,11 @@ namespace ralmeVio.CMS.Data.Entities
             if (wght != string.Empty) appListTemplate.Weight = int.Parse(wght); else appListTemplate.Weight = null;
             appListTemplate.SiteVersion = siteVersion;
             // Changes are submitted before Save, so the action logs are attached only after the
-            // row has been written.
+            // row has been written. Then the cached list of the row's site (or of the defaults)
+            // is evicted.
             Factory<DataCMSDataContext>.SubmitChanges();
             appListTemplate.Save();
+            new CacheUtil().RemoveFromCache(ListCacheKey(appListTemplate));
 
         }
 
@@ -494,9 +496,17 @@ namespace ralmeVio.CMS.Data.Entities
             }
             // The cache entry is removed even when no row was deleted.
             var cacheUtil = new CacheUtil();
-            var cacheItem = String.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteIdString);
+            var cacheItem = templates != null ? ListCacheKey(templates) : String.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteIdString);
             cacheUtil.RemoveFromCache(cacheItem);
 
+        }
+
+        // The key of the cached template list the row belongs to: its site's, or the defaults' when it has no site.
+        private static string ListCacheKey(ApplicationListTemplate row)
+        {
+            return row.SiteId.HasValue
+                ? String.Format("{0}_ListTemplateType{1}_SiteId{2}_SiteVersion_{3}", typeof(ListTemplate).FullName, row.ListTemplateType, row.SiteId, row.SiteVersion)
+                : String.Format("{0}_{1}_SiteVersion_{2}", typeof(ListTemplate).FullName, row.ListTemplateType, row.SiteVersion);
         }
 
         internal void Save()

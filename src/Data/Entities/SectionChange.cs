@@ -248,9 +248,10 @@ namespace ralmeVio.CMS.Data.Entities
         /// </summary>
         public static void SaveOrUpdate(int SectionId, string description)
         {
-            // Loads the note keyed by the section id, or creates one, then submits before Save so
-            // the logs are tagged with the stored key.
+            // Loads the note keyed by the section id, or creates one with that key, then submits
+            // before Save so the logs are tagged with the stored key.
             SectionChange s = Factory<DataCMSDataContext>.GetEntityOrNew<SectionChange,int>(SectionId);
+            s.Id = SectionId;
             s.Description = description;
             Factory<DataCMSDataContext>.SubmitChanges();
             s.Save();

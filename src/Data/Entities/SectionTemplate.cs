@@ -393,9 +393,11 @@ namespace ralmeVio.CMS.Data.Entities
                 item.Weight = int.Parse(weight);
             else
                 item.Weight = null;
-            // Changes are submitted before Save attaches the audit entries.
+            // Changes are submitted before Save attaches the audit entries; then the section's
+            // template list (the key SectionTemplate.List reads) is evicted.
             Factory<DataCMSDataContext>.SubmitChanges();
             item.Save();
+            new CacheUtil().RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, item.SectionId));
             
         }
 
@@ -410,7 +412,7 @@ namespace ralmeVio.CMS.Data.Entities
                 CacheUtil db = new CacheUtil();
                 // The key uses the SectionId read from the deleted entity, which is still held in
                 // memory after the submit.
-                db.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName,secTemp.SectionId));
+                db.RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName,secTemp.SectionId));
             }
         
         }
@@ -434,7 +436,7 @@ namespace ralmeVio.CMS.Data.Entities
             }
 
             CacheUtil db = new CacheUtil();
-            db.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, iSectionID));
+            db.RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, iSectionID));
         }
 
         /// <summary>
@@ -455,7 +457,7 @@ namespace ralmeVio.CMS.Data.Entities
                 // Clears the key for each row's own section, so a template used in several
                 // sections clears each one.
                 CacheUtil db = new CacheUtil();
-                db.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, item.SectionId));
+                db.RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, item.SectionId));
             }
 
         }

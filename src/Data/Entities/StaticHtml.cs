@@ -638,11 +638,12 @@ namespace ralmeVio.CMS.Data.Entities
         private void ClearCache()
         {
             var cacheUtil = new CacheUtil();
-            // One cache entry is removed per page that uses this block. For page 42 the key is the
-            // full type name of Section followed by "_42".
+            // Two cache entries are removed per page that uses this block. For page 42 the keys are
+            // the full type names of Section and SectionModel (which holds the content) followed by "_42".
             foreach (var section in this.Sections)
             {
                 cacheUtil.RemoveFromCache(string.Format("{0}_{1}", typeof(Section).FullName, section.PageId));
+                cacheUtil.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionModel).FullName, section.PageId));
             }
         }
 
@@ -686,6 +687,7 @@ namespace ralmeVio.CMS.Data.Entities
             // the log's object id.
             Factory<DataCMSDataContext>.SubmitChanges();
             item.Save();
+            item.ClearCache();
             return item.Id;
         }
 
