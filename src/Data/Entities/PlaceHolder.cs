@@ -384,9 +384,9 @@ namespace ralmeVio.CMS.Data.Entities
         public static void Save(PlaceHolder placeHolder)
         {
             Factory factory = new Factory();
-            // Only an entity whose Id is Guid.Empty is queued for insert. Any other entity is
-            // submitted as if the context already tracks it.
-            if (placeHolder.Id == Guid.Empty)
+            // Only an entity whose Id is not stored yet is queued for insert (the constructor
+            // always sets a new Guid). Any other entity is submitted as if the context tracks it.
+            if (!factory.FactoryContext.PlaceHolders.Any(p => p.Id == placeHolder.Id))
             {
                 placeHolder.Id = Guid.NewGuid();
                 factory.FactoryContext.PlaceHolders.InsertOnSubmit(placeHolder);

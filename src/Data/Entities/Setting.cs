@@ -1191,8 +1191,9 @@ namespace ralmeVio.CMS.Data.Entities
         public void SaveSettingForGenerator()
         {
             Factory fc = new Factory();
-            // Inserts only when Id is Guid.Empty; the constructor always sets a new Guid.
-            if (this.Id == Guid.Empty)
+            // Inserts only a setting whose Id is not stored yet; the constructor always sets a new
+            // Guid, so a new setting never has Guid.Empty.
+            if (!fc.FactoryContext.Settings.Any(s => s.Id == this.Id))
             {
                 fc.FactoryContext.Settings.InsertOnSubmit(this);
             }
@@ -1202,7 +1203,7 @@ namespace ralmeVio.CMS.Data.Entities
         public static void SaveSettingForGenerator(Setting setting)
         {
             Factory fc = new Factory();
-            if (setting.Id == Guid.Empty)
+            if (!fc.FactoryContext.Settings.Any(s => s.Id == setting.Id))
             {
                 fc.FactoryContext.Settings.InsertOnSubmit(setting);
             }
