@@ -205,17 +205,6 @@ namespace ralmeVio.CMS.Tests
 
         // ---------------------------------------------------------------- J03
 
-        /// <summary>Polls until the condition holds: the file watcher drops entries a moment after the change.</summary>
-        private static bool WaitUntil(Func<bool> condition)
-        {
-            for (int waited = 0; waited < 5000; waited += 100)
-            {
-                if (condition()) return true;
-                Thread.Sleep(100);
-            }
-            return condition();
-        }
-
         [Fact]
         public void J03_RefreshingAResetFileDropsWhatWasCachedFromIt()
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Web;
 using ralmeVio.CMS.Data;
 using ralmeVio.CMS.Data.Entities;
@@ -66,8 +65,7 @@ namespace ralmeVio.CMS.Tests
             CacheUtil.SiteId = 8;
             new CacheUtil().GetFromCache(key + "8", () => "eight");
             new CacheUtil().RemoveFromCache("unrelated");
-            Thread.Sleep(1500);
-            Assert.Equal("eight again", new CacheUtil().GetFromCache(key + "8", () => "eight again"));
+            Assert.True(WaitUntil(() => new CacheUtil().GetFromCache(key + "8", () => "eight again") == "eight again"));
             CacheUtil.SiteId = 7;
             Assert.Equal("seven", new CacheUtil().GetFromCache(key + "7", () => "seven again"));
             Assert.True(File.Exists(Path.Combine(AppFolder, "Site_8.cache")));

@@ -205,9 +205,8 @@ namespace ralmeVio.CMS.Tests
             read.ListingName = "New name";
             read.Save();
             PropertyWebsite added = NewWebsite(siteId, Next(), "Added");
-            Thread.Sleep(1500);
             Begin();
-            Assert.Equal("New name", PropertyWebsite.GetBySiteAlias(aliasId).ListingName);
+            Assert.True(WaitUntil(() => PropertyWebsite.GetBySiteAlias(aliasId).ListingName == "New name"));
             Assert.Equal(new[] { pw.Id, added.Id }, PropertyWebsite.CurrentPropertyWebsitesCached(siteId).Select(p => p.Id).OrderBy(id => id));
 
             PropertyWebsite.Delete(added.Id);

@@ -49,6 +49,17 @@ namespace ralmeVio.CMS.Tests
             return context;
         }
 
+        /// <summary>Polls until the condition holds: the file watcher drops entries a moment after the change.</summary>
+        protected static bool WaitUntil(Func<bool> condition)
+        {
+            for (int waited = 0; waited < 10000; waited += 100)
+            {
+                if (condition()) return true;
+                System.Threading.Thread.Sleep(100);
+            }
+            return condition();
+        }
+
         /// <summary>A request for the application's default page, its paths mapped into the test folder.</summary>
         private class Worker : SimpleWorkerRequest
         {
