@@ -14,8 +14,6 @@ namespace ralmeVio.CMS.Tests
     {
         private static readonly Random random = new Random();
 
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
-
         private static int UniqueSiteId()
         {
             lock (random) return 900000 + random.Next(90000) * 10;

@@ -20,11 +20,6 @@ namespace ralmeVio.CMS.Tests
             return 1000000 + random.Next(100000000);
         }
 
-        private static string Unique(string name)
-        {
-            return name + "-" + Guid.NewGuid().ToString("N").Substring(0, 12);
-        }
-
         private static EventCategory NewEventCategory(int? siteId, string name)
         {
             var category = new EventCategory { CategoryName = name, SiteId = siteId };

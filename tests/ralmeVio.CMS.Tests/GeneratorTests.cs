@@ -14,10 +14,6 @@ namespace ralmeVio.CMS.Tests
     /// <summary>J59 the site generator's catalogue and raw saves, J03 the cross-server cache reset files.</summary>
     public class GeneratorTests : WebRequest
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
-        }
 
         private static int NewModuleType(string name)
         {

@@ -12,10 +12,6 @@ namespace ralmeVio.CMS.Tests
     /// <summary>J18-J24: pages, their routing maps and tree, page role grants, SEO reports, page groups and menus.</summary>
     public class PageTests : WebRequest
     {
-        private static string Unique(string name)
-        {
-            return name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        }
 
         private static Template NewTemplate()
         {

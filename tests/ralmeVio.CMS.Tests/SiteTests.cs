@@ -16,8 +16,6 @@ namespace ralmeVio.CMS.Tests
     {
         private static readonly DateTime Noon = new DateTime(2026, 4, 2, 12, 0, 0);
 
-        private static string Unique(string prefix) { return prefix + Guid.NewGuid().ToString("N").Substring(0, 10); }
-
         private static int NewTemplate() { return Template.SaveChanges(0, Unique("tpl"), "/t", null); }
 
         /// <summary>A site made through the admin's create call; its id read back from the site list.</summary>

@@ -14,11 +14,6 @@ namespace ralmeVio.CMS.Tests
     {
         private static readonly Random random = new Random();
 
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
-        }
-
         private static int UniqueSiteId()
         {
             lock (random) return 700000 + random.Next(100000);

@@ -14,10 +14,6 @@ namespace ralmeVio.CMS.Tests
     /// <summary>J38 login, J39 deleting a user, J40 accounts, J41 site membership, J42 roles, J43 user settings.</summary>
     public class UserTests : WebRequest
     {
-        private static string Unique(string tag)
-        {
-            return tag + Guid.NewGuid().ToString("N").Substring(0, 10);
-        }
 
         private static int NewSite(string name)
         {

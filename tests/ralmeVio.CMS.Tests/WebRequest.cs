@@ -49,6 +49,12 @@ namespace ralmeVio.CMS.Tests
             return context;
         }
 
+        /// <summary>A name no other test of the run uses: the prefix and ten random hex digits.</summary>
+        protected static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+        }
+
         /// <summary>Polls until the condition holds: the file watcher drops entries a moment after the change.</summary>
         protected static bool WaitUntil(Func<bool> condition)
         {
