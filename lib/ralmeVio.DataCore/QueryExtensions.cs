@@ -143,8 +143,8 @@ namespace ralmeVio.DataCore
                 case "like":
                     return Expression.Call(property, typeof(string).GetMethod("Contains", new[] { typeof(string) }), Expression.Constant(value));
                 case "in":
-                    var values = Array.CreateInstance(property.Type, value.Split(',').Length);
                     string[] items = value.Split(',');
+                    var values = Array.CreateInstance(property.Type, items.Length);
                     for (int i = 0; i < items.Length; i++) values.SetValue(ConvertValue(items[i].Trim(), property.Type), i);
                     return Expression.Call(typeof(Enumerable), "Contains", new[] { property.Type }, Expression.Constant(values), property);
                 default:

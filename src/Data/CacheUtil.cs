@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Web.Caching;
 using System.Web;
@@ -74,6 +76,17 @@ namespace ralmeVio.CMS.Data
             base.RemoveFromCache(name);
             // The file is rewritten after the entry is removed, so anything depending on the file
             // is invalidated as well.
+            RefreshStorageFile();
+        }
+
+        /// <summary>
+        /// Removes every entry whose key starts with prefix (a page's model for each site, every
+        /// site's alias map), then rewrites the file once, as RemoveFromCache does.
+        /// </summary>
+        internal void RemoveFromCacheStartingWith(string prefix)
+        {
+            foreach (string key in HttpRuntime.Cache.Cast<DictionaryEntry>().Select(e => (string)e.Key).Where(k => k.StartsWith(prefix)).ToList())
+                base.RemoveFromCache(key);
             RefreshStorageFile();
         }
 

@@ -713,19 +713,9 @@ namespace ralmeVio.CMS.Data.Entities
             string cacheKeySiteSpecific = string.Format(string.Format("{0}_SiteId:{1}", typeof(AdminPage).FullName, this.SiteId?.ToString() ?? "null"));
             string cacheKeyAlias = string.Format("AdminPagesAlias_{0}", this.SiteId);
 
-            RemoveFromCacheStartingWith(cache, cacheKey);
+            cache.RemoveFromCacheStartingWith(cacheKey);
             cache.RemoveFromCache(cacheKeySiteSpecific);
-            RemoveFromCacheStartingWith(cache, cacheKeyAlias);
-        }
-
-        /// <summary>
-        /// Removes every cached entry whose key starts with prefix: the page model of each site, the
-        /// alias maps, or (AdminSetting) the settings of each site.
-        /// </summary>
-        internal static void RemoveFromCacheStartingWith(CacheUtil cache, string prefix)
-        {
-            foreach (string key in System.Web.HttpRuntime.Cache.Cast<DictionaryEntry>().Select(e => (string)e.Key).Where(k => k.StartsWith(prefix)).ToList())
-                cache.RemoveFromCache(key);
+            cache.RemoveFromCacheStartingWith(cacheKeyAlias);
         }
 
         /// <summary>
@@ -753,9 +743,9 @@ namespace ralmeVio.CMS.Data.Entities
             string cacheKey = string.Format("{0}_PageId:{1}_", typeof(AdminPageModel).FullName, existingAdmin.Id);
             string cacheKeySiteSpecific = string.Format("{0}_SiteId:{1}", typeof(AdminPage).FullName, existingAdmin.SiteId?.ToString() ?? "null");
             string cacheKeyAlias = string.Format("AdminPagesAlias_{0}", existingAdmin.SiteId);
-            RemoveFromCacheStartingWith(cache, cacheKey);
+            cache.RemoveFromCacheStartingWith(cacheKey);
             cache.RemoveFromCache(cacheKeySiteSpecific);
-            RemoveFromCacheStartingWith(cache, cacheKeyAlias);
+            cache.RemoveFromCacheStartingWith(cacheKeyAlias);
         }
     }
 }

@@ -384,7 +384,7 @@ namespace ralmeVio.CMS.Data.Entities
 			if (SiteId == null && SectionId == null)
 			{
 				cacheKey = string.Format("ApplicationSettings_{0}", typeof(AdminSetting).FullName);
-				AdminPage.RemoveFromCacheStartingWith(cacheUtil, string.Format("{0}_SiteId", typeof(AdminSetting).FullName));
+				cacheUtil.RemoveFromCacheStartingWith(string.Format("{0}_SiteId", typeof(AdminSetting).FullName));
 			}
 			else if (SiteId != null && SectionId == null)
 				cacheKey = string.Format("{0}_SiteId{1}", typeof(AdminSetting).FullName, SiteId);
@@ -417,7 +417,7 @@ namespace ralmeVio.CMS.Data.Entities
 			if (baseObject.SiteId == null && baseObject.SectionId == null)
 			{
 				cacheKey = string.Format("ApplicationSettings_{0}", typeof(AdminSetting).FullName);
-				AdminPage.RemoveFromCacheStartingWith(cacheUtil, string.Format("{0}_SiteId", typeof(AdminSetting).FullName));
+				cacheUtil.RemoveFromCacheStartingWith(string.Format("{0}_SiteId", typeof(AdminSetting).FullName));
 			}
 			else if (baseObject.SiteId != null && baseObject.SectionId == null)
 				cacheKey = string.Format("{0}_SiteId{1}", typeof(AdminSetting).FullName, baseObject.SiteId);
