@@ -21,15 +21,6 @@ namespace ralmeVio.CMS.Tests
 
         private static object Property(object row, string name) => row.GetType().GetProperty(name).GetValue(row);
 
-        /// <summary>Reads as a request of the site: its cache entries hang on its own file, which a back-office
-        /// write (site 0) leaves alone, so only the keys the write removes reach them.</summary>
-        private static T AsSite<T>(int siteId, Func<T> read)
-        {
-            CacheUtil.SiteId = siteId;
-            try { return read(); }
-            finally { CacheUtil.SiteId = 0; }
-        }
-
         private static int NewTemplate(string name = null)
         {
             var template = new AdminTemplate { Name = name ?? Unique("AdminLayout"), BasePath = "~/Admin/Layout.master" };
@@ -374,7 +365,7 @@ namespace ralmeVio.CMS.Tests
         }
 
         [Fact]
-        public void J56_EventsOfASection()
+        public void J56_EventsAndSettingsOfASectionLoadedInTheRequest()
         {
             int site = UniqueSiteId(), templateId = NewTemplate(), moduleTypeId = NewModuleType(Unique("Search"));
             int pageId = NewPage(Unique("find"), site, templateId).Id;
@@ -382,13 +373,20 @@ namespace ralmeVio.CMS.Tests
             AdminSectionEvent click = NewEvent(form, "Click", results);
             Assert.Equal(new[] { click.Id }, AsSite(site, () => AdminSectionEvent.ListBySection(form)).Select(e => e.Id));
             NewEvent(form, "Change");
+            NewSetting(null, form, "Rows", "5");
 
             Begin();
             Assert.Equal(new[] { "Click", "Change" }, AsSite(site, () => AdminSectionEvent.ListBySection(form)).Select(e => e.EventName));
+            Assert.Equal("5", AsSite(site, () => AdminSetting.SectionSettings(form)).Key("Rows"));
             Assert.Equal(results, AdminSectionEvent.GetNoCache(click.Id).SearchResultsSectionId);
+            // the section's edit page has the section and its rows loaded when it deletes one
+            AdminSection loaded = AdminSection.GetNoCache(form);
+            Assert.Equal((2, 1), (loaded.AdminSectionEvents.Count, loaded.AdminSettings.Count));
             AdminSectionEvent.Delete(click.Id);
+            AdminSetting.Delete(loaded.AdminSettings.Single().Id);
             Begin();
             Assert.Equal(new[] { "Change" }, AsSite(site, () => AdminSectionEvent.ListBySection(form)).Select(e => e.EventName));
+            Assert.Empty(AsSite(site, () => AdminSetting.SectionSettings(form)));
             AdminSectionEvent.DeleteBySectionId(form);
             Begin();
             Assert.Empty(AdminSectionEvent.ListByAdminSection(form).Cast<object>());

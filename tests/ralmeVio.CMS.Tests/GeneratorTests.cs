@@ -167,7 +167,7 @@ namespace ralmeVio.CMS.Tests
         }
 
         [Fact]
-        public void J59_GeneratorSettingAndPlaceHolderSavesInsertNewOnesOnceAndUpdateStoredOnes()
+        public void J59_GeneratorSettingPlaceHolderAndChangeNoteSavesInsertNewOnesOnceAndUpdateStoredOnes()
         {
             string tag = Unique("Raw");
             int sectionId = 900000 + new Random().Next(90000);
@@ -184,8 +184,13 @@ namespace ralmeVio.CMS.Tests
             PlaceHolder.Save(placeHolder);
             placeHolder.ContentPlaceHolderId = "Side";
             PlaceHolder.Save(placeHolder);
+            var note = new SectionChange { Id = sectionId, Description = "Made" };
+            SectionChange.Save(note);
+            note.Description = "Made again";
+            SectionChange.Save(note);
 
             Begin();
+            Assert.Equal("Made again", new Factory().FactoryContext.SectionChanges.Single(c => c.Id == sectionId).Description);
             Func<IEnumerable<string>> stored = () => Setting.SectionSettingsNoCache(sectionId).Select(x => x.Key + "=" + x.Value).OrderBy(x => x);
             Assert.Equal(new[] { "A=1", "C=3+", "D=4" }, stored());
             Assert.Equal("Side", PlaceHolder.GetPlaceHoldersNoCache(template.Id).Single().ContentPlaceHolderId);
@@ -207,7 +212,9 @@ namespace ralmeVio.CMS.Tests
             string tag = Unique("Reset");
             int siteId = 800000 + new Random().Next(100000);
             Assert.Empty(QueryString.SiteQueryStrings(siteId));
-            new QueryString { SiteId = siteId, Value = tag }.Save();
+            // stored behind the cache's back: only the reset file tells the readers
+            new Factory().FactoryContext.QueryStrings.InsertOnSubmit(new QueryString { SiteId = siteId, Value = tag });
+            new Factory().FactoryContext.SubmitChanges();
             var pw = new PropertyWebsite { SiteId = siteId, ListingName = tag, MetaTitle = "", MetaDescription = "", MetaKeywords = "", Theme = "" };
             pw.Save();
             var alias = new SiteAlias { SiteId = siteId, PropertyWebsiteId = pw.Id, Url = tag + ".example", InsertTimeStamp = DateTime.Now, UpdateTimeStamp = DateTime.Now };

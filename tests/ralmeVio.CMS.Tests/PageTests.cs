@@ -150,18 +150,23 @@ namespace ralmeVio.CMS.Tests
         public void J19_MapsShowAPageSavedAfterTheyWereRead()
         {
             Site site = NewSite();
+            var group = new PageGroup { Name = Unique("group"), SiteId = site.Id };
+            group.Save();
             NewPage(site, "home", PageType.Home, 1);
-            Page.PagesAlias(site.Id);
-            Page.DictionaryPagesAlias(site.Id);
-            Page.DictionaryPagesTypes(site.Id);
+            AsSite(site.Id, () => (Page.PagesAlias(site.Id), Page.DictionaryPagesAlias(site.Id), Page.DictionaryPagesTypes(site.Id),
+                Page.GetPagesByType(PageType.Search), PageGroup.ListPages(group.Id)));
 
             Begin();
-            Page search = NewPage(site, "search", PageType.Search, 2);
+            var search = new Page { SiteId = site.Id, PageAlias = "search", Title = "Search", PageType = PageType.Search, Position = 2,
+                PageGroupId = group.Id, ShowOnGroup = true, InsertTimeStamp = DateTime.Now, UpdateTimeStamp = DateTime.Now };
+            search.Save();
 
             Begin();
-            Assert.Equal(search.Id, Page.PagesAlias(site.Id)["SEARCH"]);
-            Assert.Equal(search.Id, Page.DictionaryPagesAlias(site.Id)["search"]);
-            Assert.Equal(search.Id, Page.DictionaryPagesTypes(site.Id)[PageType.Search]);
+            Assert.Equal(search.Id, AsSite(site.Id, () => Page.PagesAlias(site.Id))["SEARCH"]);
+            Assert.Equal(search.Id, AsSite(site.Id, () => Page.DictionaryPagesAlias(site.Id))["search"]);
+            Assert.Equal(search.Id, AsSite(site.Id, () => Page.DictionaryPagesTypes(site.Id))[PageType.Search]);
+            Assert.Contains(AsSite(site.Id, () => Page.GetPagesByType(PageType.Search)), p => p.Id == search.Id);
+            Assert.Equal(new[] { search.Id }, AsSite(site.Id, () => PageGroup.ListPages(group.Id)).Select(p => p.Id));
         }
 
         // ---- J20 tree and ordering ----
@@ -290,7 +295,7 @@ namespace ralmeVio.CMS.Tests
             two.PageRoles.Add(new PageRole { Role = role, ViewAllowed = true });
             two.Save();
             var item = NewMenuItem(site, two);
-            Assert.Equal(2, Page.GetPagesBySite(site.Id).Count);
+            Assert.Equal(2, AsSite(site.Id, () => Page.GetPagesBySite(site.Id)).Count);
 
             Begin();
             int[] grants = PageRole.AllPageRoles().Where(r => r.PageId == one.Id).Select(r => r.Id).ToArray();
@@ -303,7 +308,7 @@ namespace ralmeVio.CMS.Tests
             Begin();
             Page.DelPageBySite(site.Id);
             Begin();
-            Assert.Empty(Page.GetPagesBySite(site.Id));
+            Assert.Empty(AsSite(site.Id, () => Page.GetPagesBySite(site.Id)));
             Assert.Empty(PageRole.AllPageRoles().Where(r => r.PageId == two.Id));
             Assert.Null(MenuItem.Get(item.Id));
         }
@@ -474,6 +479,7 @@ namespace ralmeVio.CMS.Tests
             Assert.Empty(Menu.Get(menu.Id).Items);
             var last = new MenuItem { MenuId = menu.Id, PageId = home.Id, Title = "Home again" };
             last.Save();
+            Assert.Single(AsSite(site.Id, () => Menu.Get(menu.Id).Items));
             Menu.Delete(menu.Id, site.Id);
             Menu.Delete(menu.Id, site.Id);
 
@@ -481,7 +487,7 @@ namespace ralmeVio.CMS.Tests
             Assert.Null(Menu.Get(menu.Id));
             Assert.Null(MenuItem.Get(last.Id));
             Assert.Equal(new[] { "Footer" }, Menu.ListByPageGroup(group.Id).Select(m => m.Name));
-            Assert.Empty(MenuItem.List(menu.Id));
+            Assert.Empty(AsSite(site.Id, () => MenuItem.List(menu.Id)));
         }
     }
 }

@@ -211,7 +211,17 @@ namespace ralmeVio.CMS.Tests
 
             PropertyWebsite.Delete(added.Id);
             Begin();
-            Assert.Equal(new[] { pw.Id }, PropertyWebsite.CurrentPropertyWebsitesCached(siteId).Select(p => p.Id));
+            Assert.Equal(new[] { pw.Id }, AsSite(siteId, () => PropertyWebsite.CurrentPropertyWebsitesCached(siteId)).Select(p => p.Id));
+
+            // moved to another site, it leaves the first site's list
+            int otherSiteId = NewSite();
+            Assert.Empty(AsSite(otherSiteId, () => PropertyWebsite.CurrentPropertyWebsitesCached(otherSiteId)));
+            PropertyWebsite moved = PropertyWebsite.Get(pw.Id);
+            moved.SiteId = otherSiteId;
+            moved.Save();
+            Begin();
+            Assert.Empty(AsSite(siteId, () => PropertyWebsite.CurrentPropertyWebsitesCached(siteId)));
+            Assert.Equal(new[] { pw.Id }, AsSite(otherSiteId, () => PropertyWebsite.CurrentPropertyWebsitesCached(otherSiteId)).Select(p => p.Id));
         }
 
         [Fact]

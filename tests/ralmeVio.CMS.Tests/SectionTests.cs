@@ -57,6 +57,11 @@ namespace ralmeVio.CMS.Tests
 
         private static List<object> Rows(IEnumerable rows) => rows.Cast<object>().ToList();
 
+        /// <summary>The page's sections and section models as the site's own request reads them.</summary>
+        private static List<Section> OnPage(Fixture f, int pageId) => AsSite(f.SiteId, () => Section.GetSectionByPage(pageId));
+
+        private static List<SectionModel> Models(Fixture f, int pageId) => AsSite(f.SiteId, () => Section.GetSections(pageId));
+
         private static object Field(object row, string name) => row.GetType().GetProperty(name).GetValue(row);
 
         [Fact]
@@ -136,25 +141,29 @@ namespace ralmeVio.CMS.Tests
         public void J26_ASectionSavedEditedAndDeletedShowsOnItsPageAtOnce()
         {
             var f = Fixture.Make("j26");
-            Assert.Empty(Section.GetSectionByPage(f.Page.Id));
+            Assert.Empty(OnPage(f, f.Page.Id));
+            Assert.Empty(Models(f, f.Page.Id));
             int id = f.NewSection(f.Page.Id, "News");
 
             Begin();
-            var saved = Section.GetSectionByPage(f.Page.Id).Single();
+            var saved = OnPage(f, f.Page.Id).Single();
             Assert.Equal("News", saved.Title);
             Assert.Null(saved.CacheDuration);
+            Assert.Equal("News", Models(f, f.Page.Id).Single().Title);
 
             Begin();
             var later = Now.AddDays(1);
             Assert.Equal(id, f.Save(id, f.Page.Id, "Latest news", "", "3", "60", null, later));
             Begin();
-            var edited = Section.GetSectionByPage(f.Page.Id).Single();
+            var edited = OnPage(f, f.Page.Id).Single();
             Assert.Equal(new object[] { "Latest news", 3, 60, Now, later }, new object[] { edited.Title, edited.Position, edited.CacheDuration, edited.InsertTimeStamp, edited.UpdateTimeStamp });
+            Assert.Equal("Latest news", Models(f, f.Page.Id).Single().Title);
 
             Begin();
             Section.DelSection(id);
             Begin();
-            Assert.Empty(Section.GetSectionByPage(f.Page.Id));
+            Assert.Empty(OnPage(f, f.Page.Id));
+            Assert.Empty(Models(f, f.Page.Id));
             Assert.Null(Section.GetSectionById(id));
         }
 
@@ -164,21 +173,23 @@ namespace ralmeVio.CMS.Tests
             var f = Fixture.Make("j26b");
             var other = f.NewPage("Other " + f.Tag, 0, ContentPageType.General);
             int id = f.NewSection(f.Page.Id, "Moving");
-            Assert.Single(Section.GetSections(f.Page.Id));
-            Assert.Empty(Section.GetSectionByPage(other.Id));
+            Assert.Single(Models(f, f.Page.Id));
+            Assert.Single(OnPage(f, f.Page.Id));
+            Assert.Empty(OnPage(f, other.Id));
 
             Begin();
             f.Save(id, other.Id, "Moved");
             Begin();
-            Assert.Empty(Section.GetSectionByPage(f.Page.Id));
-            Assert.Empty(Section.GetSections(f.Page.Id));
-            Assert.Equal("Moved", Section.GetSections(other.Id).Single().Title);
+            Assert.Empty(OnPage(f, f.Page.Id));
+            Assert.Empty(Models(f, f.Page.Id));
+            Assert.Equal("Moved", Models(f, other.Id).Single().Title);
 
             Begin();
             var added = new Section { PageId = f.Page.Id, ModuleTypeId = f.ModuleId, PlaceHolderId = f.PlaceHolderId, Title = "Added", Position = 2, InsertTimeStamp = Now, UpdateTimeStamp = Now };
             added.SaveSection();
             Begin();
-            Assert.Equal(new[] { added.Id }, Section.GetSectionByPage(f.Page.Id).Select(s => s.Id));
+            Assert.Equal(new[] { added.Id }, OnPage(f, f.Page.Id).Select(s => s.Id));
+            Assert.Equal(new[] { added.Id }, Models(f, f.Page.Id).Select(s => s.Id));
             var tracked = Section.GetSectionById(added.Id);
             tracked.Title = "Renamed";
             tracked.SaveSection();
@@ -251,12 +262,13 @@ namespace ralmeVio.CMS.Tests
             Assert.Equal("<h1>Hello</h1>", new Factory().FactoryContext.StaticHtmlHistories.Single(h => h.CurrentVersionId == htmlId).StaticHtml);
             var edited = StaticHtml.GetById(htmlId);
             Assert.Equal(new object[] { "<h1>Hello again</h1>", Now, Now.AddHours(1), 7 }, new object[] { edited.Content, edited.InsertDate, edited.LastUpdated, edited.ModifierId });
-            Assert.Equal("<h1>Hello again</h1>", Section.GetSections(f.Page.Id).Single().SectionHtml.Content);
+            Assert.Equal("<h1>Hello again</h1>", Models(f, f.Page.Id).Single().SectionHtml.Content);
             Assert.Equal(f.Page.Id, StaticHtml.GetPageId(htmlId));
 
             Begin();
             StaticHtml.DeleteStaticHtml(htmlId);
             Begin();
+            Assert.Null(Models(f, f.Page.Id).Single().SectionHtml);
             Assert.Null(StaticHtml.GetById(htmlId));
             Assert.False(StaticHtmlHistory.HasOlderVersions(htmlId));
         }
@@ -348,7 +360,7 @@ namespace ralmeVio.CMS.Tests
             Assert.Throws<FormatException>(() => FormLabel.SaveOrUpdateFormLabel(0, "first", "Phone", "en-US", "x"));
 
             Begin();
-            var phone = FormLabel.GetFormLabelBySectionCultureName(sectionId, "en-US", "Phone");
+            var phone = AsSite(f.SiteId, () => FormLabel.GetFormLabelBySectionCultureName(sectionId, "en-US", "Phone"));
             Assert.Equal(2, Rows(FormLabel.ListByPageId(f.Page.Id)).Count);
             var bySite = Rows(FormLabel.ListBySiteId(f.SiteId));
             Assert.Equal(new object[] { "Fax", "Phone" }, bySite.Select(r => Field(r, "Name")).OrderBy(n => n));
@@ -360,7 +372,7 @@ namespace ralmeVio.CMS.Tests
             FormLabel.SaveOrUpdateFormLabel(phone.Id, section, "Mobile", "en-US", "Mobile");
             Begin();
             Assert.Equal("Mobile", FormLabel.GetFormLabelBySectionCultureName(sectionId, "en-US", "Mobile").Value);
-            Assert.Null(FormLabel.GetFormLabelBySectionCultureName(sectionId, "en-US", "Phone"));
+            Assert.Null(AsSite(f.SiteId, () => FormLabel.GetFormLabelBySectionCultureName(sectionId, "en-US", "Phone")));
             FormLabel.DeleteFormLabel(-1);
         }
 
@@ -419,12 +431,13 @@ namespace ralmeVio.CMS.Tests
             Assert.Equal("Cards", Field(mappings[0], "Section"));
             Guid mappingOfB = SectionTemplate.AllSectionTemplate().Single(t => t.SectionId == sectionId && t.ListingTemplateId == b).Id;
             Assert.Equal(5, SectionTemplate.GetSectionTemplateById(mappingOfB).Weight);
-            Assert.Equal(new[] { a, b }, SectionTemplate.List(sectionId).Select(t => t.Id));
+            Assert.Equal(new[] { a, b }, AsSite(f.SiteId, () => SectionTemplate.List(sectionId)).Select(t => t.Id));
 
             Begin();
             ListTemplate.SaveorUpdate(b, "B " + f.Tag, "~/Lists/b2.ascx", "~/Lists/b2alt.ascx", "Price > 1");
             Begin();
             Assert.Equal("~/Lists/b2alt.ascx", ListTemplate.GetListTemplateById(b).AlternateItemTemplatePath);
+            Assert.Equal("~/Lists/b2.ascx", AsSite(f.SiteId, () => SectionTemplate.List(sectionId)).Single(t => t.Id == b).ItemTemplatePath);
 
             Begin();
             SectionTemplate.DelSectionTemplateByID(mappingOfB);
@@ -461,7 +474,8 @@ namespace ralmeVio.CMS.Tests
             Assert.Throws<ArgumentException>(() => ApplicationListTemplate.SaveorUpdate(Guid.Empty, v2.ToString(), "", "featuredlistings", "", SiteVersion.V2));
 
             Begin();
-            Assert.Equal(new[] { v25 }, ApplicationListTemplate.List(f.SiteId, SiteVersion.V25).Select(t => t.ListingTemplateId));
+            Func<IEnumerable<Guid>> siteRows = () => AsSite(f.SiteId, () => ApplicationListTemplate.List(f.SiteId, SiteVersion.V25)).Select(t => t.ListingTemplateId);
+            Assert.Equal(new[] { v25 }, siteRows());
             Assert.Equal(new[] { v2 }, ApplicationListTemplate.List(f.SiteId, SiteVersion.V2).Select(t => t.ListingTemplateId));
             Assert.Equal(new[] { v25 }, Featured());
             var row = ApplicationListTemplate.AllApplicationListTemplate().Single(t => t.ListingTemplateId == v25);
@@ -476,6 +490,10 @@ namespace ralmeVio.CMS.Tests
             Assert.DoesNotContain(v25, Featured());
             Assert.Contains(fallback, Featured());
             Assert.Null(ApplicationListTemplate.GetbyId(row.Id));
+            Assert.Empty(siteRows());
+            ApplicationListTemplate.SaveorUpdate(Guid.Empty, v25.ToString(), f.SiteId.ToString(), "6", "3", SiteVersion.V25);
+            Begin();
+            Assert.Equal(new[] { v25 }, siteRows());
         }
     }
 }

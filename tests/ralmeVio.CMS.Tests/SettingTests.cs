@@ -126,6 +126,27 @@ namespace ralmeVio.CMS.Tests
         }
 
         [Fact]
+        public void J31_SiteAndGlobalWritesReachTheListsTheSiteReads()
+        {
+            var p = MakeSite("j31d");
+            Setting.SaveOrUpdate(Guid.Empty, "", "", k + "G", "1");
+            Setting.SaveOrUpdateBySiteIdAndKey(p.Site.Id, k + "S", "1");
+            Guid global = Setting.ApplicationSettingsNoCache().Single(s => s.Key == k + "G").Id;
+            // the section's merged list and the site's lists, read as the site's own request
+            Func<string> read = () => AsSite(p.Site.Id, () => Mine(Section.GetSectionById(p.Contact.Id).SectionSettings) + " | " +
+                Mine(Setting.SiteSettings(p.Site.Id)) + " | " + Mine(Setting.GetSiteSettings(p.Site.Id)));
+
+            Begin();
+            Assert.Equal("G=1 S=1 | G=1 S=1 | G=1 S=1", read());
+            Setting.SaveOrUpdateBySiteIdAndKey(p.Site.Id, k + "S", "2");
+            Begin();
+            Assert.Equal("G=1 S=2 | G=1 S=2 | G=1 S=2", read());
+            Setting.SaveOrUpdate(global, "", "", k + "G", "2");
+            Begin();
+            Assert.Equal("G=2 S=2 | G=2 S=2 | G=2 S=2", read());
+        }
+
+        [Fact]
         public void J31_ReadersHandOutCopiesSoNeitherCacheNorRowsChange()
         {
             var p = MakeSite("j31c");

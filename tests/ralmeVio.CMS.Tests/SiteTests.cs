@@ -164,7 +164,7 @@ namespace ralmeVio.CMS.Tests
             Site.EnableDisableWebsite(id);
             Begin();
             Assert.True(Site.GetSiteById(id).IsEnabled);
-            Assert.Null(Setting.SiteSettings(id, Site.SITE_HAS_HAD_ADVERTISING));
+            Assert.DoesNotContain(AsSite(id, () => Setting.SiteSettings(id)), s => s.Key == Site.SITE_HAS_HAD_ADVERTISING);
 
             Begin();
             Site.EnableDisableWebsite(id);
@@ -215,14 +215,19 @@ namespace ralmeVio.CMS.Tests
             Setting.SaveBySectionIdAndKey(homeSection, "Color", "red");
             SectionTemplate.SaveorUpdate(Guid.NewGuid(), otherSection.ToString(), Guid.NewGuid().ToString(), "");
             Setting.SaveOrUpdateBySiteIdAndKey(id, "Phone", "555");
-            ApplicationListTemplate.SaveorUpdate(Guid.NewGuid(), Guid.NewGuid().ToString(), id.ToString(), "0", "1", SiteVersion.V2);
+            Setting.SaveOrUpdateBySiteIdAndKey(id, "SiteVersion", "V25");
+            ApplicationListTemplate.SaveorUpdate(Guid.NewGuid(), Guid.NewGuid().ToString(), id.ToString(), "0", "1", SiteVersion.V25);
 
             Begin();
-            Assert.Equal(2, Site.GetSiteById(id).SitePages.Count);
+            Assert.Equal(2, AsSite(id, () => Site.GetSiteById(id).SitePages.Count));
+            Assert.Contains(AsSite(id, SiteAlias.GetSitesAlias), a => a.Id == aliasId);
             Begin();
             Site.DeleteSite(id.ToString());
 
             Begin();
+            Assert.Null(AsSite(id, () => Site.GetSiteById(id)));
+            Assert.Empty(AsSite(id, () => Page.GetPagesBySite(id)));
+            Assert.DoesNotContain(AsSite(id, SiteAlias.GetSitesAlias), a => a.Id == aliasId);
             var db = new DataCMSDataContext();
             Assert.Null(Site.GetSiteByIdNoCache(id).Name);
             Assert.Empty(db.SiteAlias.Where(a => a.SiteId == id));
@@ -286,12 +291,16 @@ namespace ralmeVio.CMS.Tests
 
             string renamed = Unique("r") + ".example";
             SiteAlias.UpdateSiteAliasUrl(aliasId, " " + renamed + " ");
+            Begin();
+            Assert.Equal(renamed, AsSite(id, SiteAlias.GetSitesAlias).Single(a => a.Id == aliasId).Url);
+            Begin();
             alias = SiteAlias.GetSitesAliasByID(aliasId);
             alias.PageId = pageId;
             alias.SaveOrUpdate();
             Begin();
-            alias = SiteAlias.GetSitesAlias().Single(a => a.Id == aliasId);
+            alias = AsSite(id, SiteAlias.GetSitesAlias).Single(a => a.Id == aliasId);
             Assert.Equal(renamed, alias.Url);
+            Assert.Equal(pageId, alias.PageId);
             Assert.Equal(pageId, alias.DefaultSitePage.Id);
 
             int second = NewAlias(id, Unique("s") + ".example");
@@ -326,6 +335,11 @@ namespace ralmeVio.CMS.Tests
             second.Save();
             Begin();
             Assert.Equal("Baths=4", QueryString.AllQueryStrings().Single(q => q.Id == second.Id).Value);
+            Assert.Equal(2, QueryString.SiteQueryStrings(site).Count);
+            var pool = new QueryString { SiteId = site, Value = "Pool=1" };
+            pool.Save();
+            Begin();
+            Assert.Equal(pool.Id, QueryString.GetQueryStringOrAddNewBySiteIdAndValue(site, "pool=1").Id);
         }
 
         [Fact]

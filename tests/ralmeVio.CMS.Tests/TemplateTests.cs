@@ -168,15 +168,23 @@ namespace ralmeVio.CMS.Tests
             Begin();
             PlaceHolder.SaveChanges(id, "Centre", templateId);
             Begin();
+            int site = UniqueSiteId();
             Assert.Equal("Centre", PlaceHolder.GetPlaceHolderById(id).ContentPlaceHolderId);
-            Assert.Equal(new[] { "Centre" }, PlaceHolder.GetPlaceHolders(templateId).Select(p => p.ContentPlaceHolderId));
+            Assert.Equal(new[] { "Centre" }, AsSite(site, () => PlaceHolder.GetPlaceHolders(templateId)).Select(p => p.ContentPlaceHolderId));
+
+            // moved to another template, it leaves the first one's list
+            int otherId = Template.SaveChanges(0, Unique("PhT"), "~/P", "");
+            PlaceHolder.SaveChanges(id, "Centre", otherId);
+            Begin();
+            Assert.Empty(AsSite(site, () => PlaceHolder.GetPlaceHolders(templateId)));
+            Assert.Equal(new[] { id }, AsSite(site, () => PlaceHolder.GetPlaceHolders(otherId)).Select(p => p.Id));
 
             Begin();
             PlaceHolder.DelPlaceHolderById(id);
             Begin();
             Assert.Null(PlaceHolder.GetPlaceHolderByIdNoCache(id));
             Assert.Null(PlaceHolder.GetPlaceHolderById(id));
-            Assert.Empty(PlaceHolder.GetPlaceHolders(templateId));
+            Assert.Empty(AsSite(site, () => PlaceHolder.GetPlaceHolders(otherId)));
             PlaceHolder.DelPlaceHolderById(id);
         }
 

@@ -260,10 +260,29 @@ namespace ralmeVio.CMS.Tests
         }
 
         [Fact]
+        public void J39_AnHeirThatIsNoUserHandsTheTextsToUserOne()
+        {
+            string name = Unique("gone");
+            int leavingId = NewUser(name), otherId = NewUser(Unique("other"));
+            int written = StaticHtml.SaveOrUpdate(0, "<p>one</p>", name, DateTime.Now, leavingId, otherId);
+            StaticHtml.GetById(written).SaveHistory(leavingId);
+
+            Begin();
+            User.DeleteUser(leavingId, -7);
+
+            Begin();
+            Assert.Equal(0, User.GetUserById(leavingId).Id);
+            StaticHtml one = StaticHtml.GetById(written);
+            Assert.Equal(new int?[] { 1, 1 }, new[] { one.AuthorId, one.ModifierId });
+            Assert.Equal(1, new Factory().FactoryContext.StaticHtmlHistories.Single(h => h.CurrentVersionId == written).ModifiedById);
+        }
+
+        [Fact]
         public void J39_ASiteLosesItsMembersAndAFolderOfAnHeirWithoutMembershipKeepsItsOwner()
         {
             string name = Unique("leave");
-            UserSite leaving = NewMember(name);
+            UserSite leaving = NewMember(name, NewRole(name, PermissionLevel.ViewContacts));
+            UserSetting.SaveChange(0, "Theme", "dark", leaving.Id);
             int heirId = NewUser(Unique("heir"));
             var folder = new ResourceCategory { CategoryName = name, SiteId = leaving.SiteId, CreatedById = leaving.Id, IsVisible = true };
             ResourceCategory.InsertResourceCat(folder);
@@ -278,6 +297,8 @@ namespace ralmeVio.CMS.Tests
             Begin();
             Assert.Empty(UserSite.ListBySiteId(leaving.SiteId));
             Assert.Null(UserSite.GetUserSiteById(secondId));
+            Assert.Empty(UserRole.List(leaving.Id));
+            Assert.Empty(UserSetting.List(leaving.Id));
             Assert.Equal(leaving.UserId, User.GetUserById(leaving.UserId).Id);
         }
 
@@ -353,6 +374,10 @@ namespace ralmeVio.CMS.Tests
 
             Assert.Equal(0, UserSite.SaveChanges(0, Boxes(groups), Boxes(roles), siteId, -1));
             Assert.Equal(0, UserSite.SaveChanges(0, new DropDownList(), siteId, -1));
+            // the refused memberships are not written by the request's next write
+            User.SaveChanges(userId, true);
+            Begin();
+            Assert.Equal(new[] { userSiteId }, UserSite.AllUserSites().Where(us => us.SiteId == siteId).Select(us => us.Id));
         }
 
         [Fact]

@@ -55,6 +55,15 @@ namespace ralmeVio.CMS.Tests
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
         }
 
+        /// <summary>Reads as a request of the site: its cache entries hang on its own file, which a back-office
+        /// write (site 0) leaves alone, so only the keys the write removes reach them.</summary>
+        protected static T AsSite<T>(int siteId, Func<T> read)
+        {
+            ralmeVio.CMS.Data.CacheUtil.SiteId = siteId;
+            try { return read(); }
+            finally { ralmeVio.CMS.Data.CacheUtil.SiteId = 0; }
+        }
+
         /// <summary>Polls until the condition holds: the file watcher drops entries a moment after the change.</summary>
         protected static bool WaitUntil(Func<bool> condition)
         {

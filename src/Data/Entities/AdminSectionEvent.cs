@@ -291,18 +291,13 @@ namespace ralmeVio.CMS.Data.Entities
         }
 
         /// <summary>
-        /// Does nothing when the Id is unknown; otherwise the row is removed and submitted before
-        /// its section's cache entry is cleared.
+        /// Does nothing when the Id is unknown; otherwise the key is built from the row (the submit
+        /// may clear its SectionId), then the row is removed and submitted before its section's
+        /// cache entry is cleared.
         /// </summary>
         public static void Delete(int adminSectionEventId)
         {
             var baseObject = Factory<DataCMSDataContext>.GetEntity<AdminSectionEvent, int>(adminSectionEventId);
-
-            if (baseObject != null)
-            {
-                Factory<DataCMSDataContext>.Remove(baseObject);
-                Factory<DataCMSDataContext>.SubmitChanges();
-            }
 
             if (baseObject == null)
                 return;
@@ -310,6 +305,8 @@ namespace ralmeVio.CMS.Data.Entities
             var cacheUtil = new CacheUtil();
             var cacheKey = string.Format("{0}_SectionId:{1}", typeof(AdminSectionEvent).FullName, baseObject.SectionId);
 
+            Factory<DataCMSDataContext>.Remove(baseObject);
+            Factory<DataCMSDataContext>.SubmitChanges();
             cacheUtil.RemoveFromCache(cacheKey);
         }
 

@@ -395,18 +395,13 @@ namespace ralmeVio.CMS.Data.Entities
 		}
 
 		/// <summary>
-		/// Does nothing when no row has this Id; otherwise the row is removed and submitted before
-		/// its cache entry is cleared.
+		/// Does nothing when no row has this Id; otherwise the cache key is built from the row (the
+		/// submit may clear its SectionId), then the row is removed and submitted before its cache
+		/// entry is cleared.
 		/// </summary>
 		public static void Delete(Guid adminSettingId)
 		{
 			var baseObject = Factory<DataCMSDataContext>.GetEntity<AdminSetting, Guid>(adminSettingId);
-
-			if (baseObject != null)
-			{
-				Factory<DataCMSDataContext>.Remove(baseObject);
-				Factory<DataCMSDataContext>.SubmitChanges();
-			}
 
 			if (baseObject == null)
 				return;
@@ -424,6 +419,8 @@ namespace ralmeVio.CMS.Data.Entities
 			else if (baseObject.SiteId == null && baseObject.SectionId != null)
 				cacheKey = string.Format("{0}_SectionId{1}", typeof(AdminSetting).FullName, baseObject.SectionId);
 
+			Factory<DataCMSDataContext>.Remove(baseObject);
+			Factory<DataCMSDataContext>.SubmitChanges();
 			cacheUtil.RemoveFromCache(cacheKey);
 		}
 

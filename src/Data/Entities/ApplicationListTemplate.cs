@@ -394,7 +394,7 @@ namespace ralmeVio.CMS.Data.Entities
         {
             List<ApplicationListTemplate> retVal;
             var cacheUtil = new CacheUtil();
-            retVal = cacheUtil.GetFromCache(String.Format("{0}_{1}_SiteVersion_{2}", typeof(ApplicationListTemplate).FullName, siteId, siteVersion), () =>
+            retVal = cacheUtil.GetFromCache(SiteListCacheKey(siteId, siteVersion), () =>
             {
                 return ListNoCache(siteId, siteVersion);
             });
@@ -462,6 +462,7 @@ namespace ralmeVio.CMS.Data.Entities
             Factory<DataCMSDataContext>.SubmitChanges();
             appListTemplate.Save();
             new CacheUtil().RemoveFromCache(ListCacheKey(appListTemplate));
+            new CacheUtil().RemoveFromCache(SiteListCacheKey(appListTemplate.SiteId, appListTemplate.SiteVersion));
 
         }
 
@@ -488,6 +489,9 @@ namespace ralmeVio.CMS.Data.Entities
             // The site id is captured before removal because the entity is gone afterwards. It
             // becomes "0" when no row was found or the row is a site-independent default.
             string siteIdString = templates != null && templates.SiteId.HasValue? templates.SiteId.Value.ToString() : "0";
+            // The keys are built from the row before it is removed.
+            var cacheItem = templates != null ? ListCacheKey(templates) : String.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteIdString);
+            var siteCacheItem = templates != null ? SiteListCacheKey(templates.SiteId, templates.SiteVersion) : cacheItem;
             if (templates != null)
             {
                 Factory<DataCMSDataContext>.Remove(templates);
@@ -496,8 +500,8 @@ namespace ralmeVio.CMS.Data.Entities
             }
             // The cache entry is removed even when no row was deleted.
             var cacheUtil = new CacheUtil();
-            var cacheItem = templates != null ? ListCacheKey(templates) : String.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteIdString);
             cacheUtil.RemoveFromCache(cacheItem);
+            cacheUtil.RemoveFromCache(siteCacheItem);
 
         }
 
@@ -507,6 +511,12 @@ namespace ralmeVio.CMS.Data.Entities
             return row.SiteId.HasValue
                 ? String.Format("{0}_ListTemplateType{1}_SiteId{2}_SiteVersion_{3}", typeof(ListTemplate).FullName, row.ListTemplateType, row.SiteId, row.SiteVersion)
                 : String.Format("{0}_{1}_SiteVersion_{2}", typeof(ListTemplate).FullName, row.ListTemplateType, row.SiteVersion);
+        }
+
+        // The key of the cached rows of one site and version (List(siteId, siteVersion)).
+        private static string SiteListCacheKey(int? siteId, SiteVersion siteVersion)
+        {
+            return String.Format("{0}_{1}_SiteVersion_{2}", typeof(ApplicationListTemplate).FullName, siteId, siteVersion);
         }
 
         internal void Save()

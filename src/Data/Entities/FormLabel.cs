@@ -357,8 +357,9 @@ namespace ralmeVio.CMS.Data.Entities
         public static void SaveOrUpdateFormLabel(int formLabelId, string sectionId, string name, string culture, string value)
         {
             FormLabel formLabel = Factory<DataCMSDataContext>.GetEntityOrNew<FormLabel, int>(formLabelId);
-            // Only the key built from the incoming section, name and culture is evicted, before
-            // any change is made.
+            // The keys built from the stored and from the incoming section, name and culture are
+            // evicted, before any change is made.
+            RemoveFromCacheFormLabel(formLabel.SectionId.ToString(), formLabel.Name, formLabel.Culture);
             RemoveFromCacheFormLabel(sectionId, name, culture);
 
             // A non-numeric sectionId throws FormatException here, before anything is submitted.

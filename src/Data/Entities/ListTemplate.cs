@@ -403,9 +403,10 @@ namespace ralmeVio.CMS.Data.Entities
             // cannot be stored.
             item.Expression = exp;
             // Changes are submitted first. Save then attaches the audit entries collected by the
-            // setters above.
+            // setters above. Every section's and site's cached template list may hold the template.
             Factory<DataCMSDataContext>.SubmitChanges();
             item.Save();
+            new CacheUtil().RemoveFromCacheStartingWith(typeof(ListTemplate).FullName + "_");
         }
         public static IQueryable<ListTemplate> AllListTemplate()
         {

@@ -267,10 +267,8 @@ namespace ralmeVio.CMS.Data.Entities
             key = string.Format("{0}_SiteId_{1}", typeof(PageGroup).FullName,siteId);
             cache.RemoveFromCache(key);
 
-            // This key uses the menu id with the List<Menu> type name, the format ListByPageGroup
-            // uses for group ids. It clears the menu list of any group whose id equals this menu's
-            // id.
-            key = string.Format("{0}_{1}", typeof(List<Menu>).FullName, menu.Id.ToString());
+            // The menu's own item list, as Items reads it.
+            key = string.Format("{0}_{1}", typeof(List<MenuItem>).FullName, menu.Id.ToString());
             cache.RemoveFromCache(key);
 
             if (menu != null)

@@ -883,8 +883,7 @@ namespace ralmeVio.CMS.Data.Entities
     {
             List<Page> retVal;
             CacheUtil cache = new CacheUtil();
-            // No other method in this class removes this key, so saving or deleting a page leaves
-            // it as it was.
+            // Save removes this key; deleting a page leaves it as it was.
             string cacheKey = string.Format("{0}:PageType:{1}", typeof(Page).FullName, pageType);
             retVal = cache.GetFromCache(cacheKey, () =>
             {
@@ -1454,6 +1453,10 @@ namespace ralmeVio.CMS.Data.Entities
             cacheKey = string.Format("PagesAlias_Dictionary_{0}", this.SiteId);
             cache.RemoveFromCache(cacheKey);
 
+            cache.RemoveFromCache(string.Format("PagesTypes_Dictionary_{0}", this.SiteId));
+            cache.RemoveFromCache(string.Format("{0}:PageType:{1}", typeof(Page).FullName, this.PageType));
+            cache.RemoveFromCache(string.Format("{0}_{1}", typeof(List<Page>).FullName, this.PageGroupId));
+
             // The log entries need the final Id, so this runs after the submit.
             SetObjectId(Id);
             AddLogsToCurrentTransaction();
@@ -1525,8 +1528,8 @@ namespace ralmeVio.CMS.Data.Entities
       }
 
       CacheUtil pWebCache = new CacheUtil();
-      // This key has the form "<type>_<siteId>".
-      pWebCache.RemoveFromCache(typeof(Page).FullName + "_" + iSiteID);
+      // This key has the form "<type>_SiteId:<siteId>", as GetPagesBySite reads it.
+      pWebCache.RemoveFromCache(typeof(Page).FullName + "_SiteId:" + iSiteID);
     }
 
     /// <summary>

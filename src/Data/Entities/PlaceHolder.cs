@@ -336,6 +336,8 @@ namespace ralmeVio.CMS.Data.Entities
         public static void SaveChanges(Guid placeHolderId, string contentPlaceHolderId, int templateId)
         {
             var entity = Factory<DataCMSDataContext>.GetEntityOrNew<PlaceHolder, Guid>(placeHolderId);
+            // The list of the template the placeholder leaves is evicted too.
+            RemoveFromCache(placeHolderId, entity.TemplateId);
             entity.ContentPlaceHolderId = contentPlaceHolderId;
             entity.TemplateId = templateId;
             // The row is submitted first. Save then ties the pending audit entries to this Id, and

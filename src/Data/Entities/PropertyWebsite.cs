@@ -1360,11 +1360,14 @@ namespace ralmeVio.CMS.Data.Entities
         public void Save()
         {
             // Only a new entity, with Id 0, is queued for insert. An existing entity is assumed to
-            // be tracked already, so SubmitChanges writes its changes.
+            // be tracked already, so SubmitChanges writes its changes; the list of the site it
+            // was stored under is evicted too.
+            PropertyWebsite stored = new Factory().FactoryContext.PropertyWebsites.GetOriginalEntityState(this);
             if (Id == 0) Factory.Insert(this);
             Factory.SubmitChanges();
             RefreshStorageFile();
             new CacheUtil().RemoveFromCache(string.Format("{0}_SiteId{1}", typeof(PropertyWebsite).FullName, SiteId));
+            if (stored != null) new CacheUtil().RemoveFromCache(string.Format("{0}_SiteId{1}", typeof(PropertyWebsite).FullName, stored.SiteId));
         }
 
         #region public static void Delete(int id)

@@ -296,8 +296,7 @@ namespace ralmeVio.CMS.Data.Entities
 		/// </summary>
 		public static QueryString SaveBySiteIdAndKey(int siteId, string value)
 		{
-			// The cache is cleared before the insert, so a read that races the save can still
-			// reload the old list; the next save clears it again.
+			// The cache is cleared before the insert, and Save clears it again once the row is in.
 			RemoveFromCache(siteId);
 
 			QueryString qStr = new QueryString();
@@ -323,6 +322,7 @@ namespace ralmeVio.CMS.Data.Entities
 				factory.FactoryContext.QueryStrings.InsertOnSubmit(this);
 			}
 			Factory<DataCMSDataContext>.SubmitChanges();
+			RemoveFromCache(SiteId);
 		}
 
 		#region Helper Methods

@@ -1110,9 +1110,12 @@ namespace ralmeVio.CMS.Data.Entities
 			Section oSection = DataCore.Factory<CMS.Data.DataContext.DataCMSDataContext>.GetEntityOrNew<Section, Int32>(SecId);
 			var cacheUtil = new CacheUtil();
 
-			// The entry is removed under the page id passed in, in the same "<type>_<page id>"
-			// format GetSectionByPage reads.
+			// The entries are removed under the page id passed in and under the page the section
+			// leaves, in the same "<type>_<page id>" format GetSectionByPage and GetSections read.
 			cacheUtil.RemoveFromCache(typeof(Section).FullName + "_" + pgId);
+			cacheUtil.RemoveFromCache(typeof(SectionModel).FullName + "_" + pgId);
+			cacheUtil.RemoveFromCache(typeof(Section).FullName + "_" + oSection.PageId);
+			cacheUtil.RemoveFromCache(typeof(SectionModel).FullName + "_" + oSection.PageId);
 			cacheUtil.RemoveFromCache(string.Format("{0}_{1}", typeof(Setting).FullName, SecId));
 			cacheUtil.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, SecId));
 			cacheUtil.RemoveFromCache(string.Format("{0}_SectionSettings_SectionId:{1}", typeof(SettingModel).FullName, SecId));
@@ -1180,6 +1183,7 @@ namespace ralmeVio.CMS.Data.Entities
 			cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Setting).FullName, this.Id));
 			cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, this.Id));
 			cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Section).FullName, this.PageId));
+			cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionModel).FullName, this.PageId));
 			cache.RemoveFromCache(string.Format("{0}_SectionSettings_SectionId:{1}", typeof(SettingModel).FullName, this.Id));
 			cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, this.Id));
 
@@ -1205,6 +1209,7 @@ namespace ralmeVio.CMS.Data.Entities
 				cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Setting).FullName, iId));
 				cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, iId));
 				cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Section).FullName, oSection.PageId));
+				cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionModel).FullName, oSection.PageId));
 
 				// Setting caches use two key formats, "<type>_<id>" and "<type>_SectionId<id>", so
 				// both are removed.

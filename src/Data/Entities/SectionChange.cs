@@ -2,6 +2,7 @@ namespace ralmeVio.CMS.Data.Entities
 {
     using System.ComponentModel;
     using System.Data.Linq;
+    using System.Linq;
     using System.Data.Linq.Mapping;
     using ralmeVio.CMS.Data.DataContext;
     using ralmeVio.DataCore;
@@ -270,9 +271,9 @@ namespace ralmeVio.CMS.Data.Entities
         public static void Save(SectionChange sectionChange)
         {
             var f = new Factory();
-            // Only a note with Id 0 is queued for insertion. Any other is just submitted with the
-            // context's pending changes.
-            if ( ( sectionChange.Id == 0 ) )
+            // A note whose section id is not stored yet is queued for insertion. Any other is just
+            // submitted with the context's pending changes.
+            if ( !f.FactoryContext.SectionChanges.Any( c => c.Id == sectionChange.Id ) )
             {
                 f.FactoryContext.SectionChanges.InsertOnSubmit( sectionChange );
             }

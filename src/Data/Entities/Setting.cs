@@ -1093,7 +1093,8 @@ namespace ralmeVio.CMS.Data.Entities
         {
             // The dependency files are rewritten first. Then the entries are dropped: globals,
             // the given section and the given site, as Setting and as SettingModel lists. A null
-            // id clears a key with an empty suffix.
+            // id clears a key with an empty suffix. A site or global value also reaches every
+            // section's merged list, and a global one (no site, no section, or both 0) every site's.
             RefreshStorageFile();
             CacheUtil cu = new CacheUtil();
             string key = string.Format("ApplicationSettings_{0}", typeof(Setting).FullName);
@@ -1105,6 +1106,13 @@ namespace ralmeVio.CMS.Data.Entities
             cu.RemoveFromCache(string.Format("{0}_SectionId{1}", typeof(SettingModel).FullName, sectionId));
             cu.RemoveFromCache(string.Format("{0}_SectionSettings_SectionId:{1}", typeof(SettingModel).FullName, sectionId));
             cu.RemoveFromCache(string.Format("{0}_SiteId{1}", typeof(SettingModel).FullName, siteId));
+            if ((siteId ?? 0) != 0 || (sectionId ?? 0) == 0)
+                cu.RemoveFromCacheStartingWith(string.Format("{0}_SectionSettings_SectionId:", typeof(SettingModel).FullName));
+            if ((siteId ?? 0) == 0 && (sectionId ?? 0) == 0)
+            {
+                cu.RemoveFromCacheStartingWith(string.Format("{0}_SiteId", typeof(Setting).FullName));
+                cu.RemoveFromCacheStartingWith(string.Format("{0}_SiteId", typeof(SettingModel).FullName));
+            }
         }
 
         /// <summary>

@@ -1284,7 +1284,7 @@ namespace ralmeVio.CMS.Data.Entities
             foreach (SiteAlias alias in aliases)
             {
                 Factory<Data.DataContext.DataCMSDataContext>.Remove(alias);
-                cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SiteAlias).FullName, alias.Id));
+                cache.RemoveFromCache(string.Format("{0}", typeof(SiteAlias).FullName));
             }
             Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();
 
@@ -1314,9 +1314,15 @@ namespace ralmeVio.CMS.Data.Entities
 
                 // This key is built from the site id, not the page id, so the same entry is
                 // removed once per page.
-                cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Page).FullName, siteId));
+                cache.RemoveFromCache(string.Format("{0}_SiteId:{1}", typeof(Page).FullName, siteId));
             }
             Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();
+
+            // The site version is read before the site settings are removed below. An empty
+            // result falls back to V2, and any other value must parse as a SiteVersion name or
+            // Enum.Parse throws.
+            string siteVersion = Setting.SiteSettings(sid).Key("SiteVersion");
+            if (string.IsNullOrEmpty(siteVersion)) siteVersion = SiteVersion.V2.ToString();
 
             siteSettings = Setting.GetSettingsBySiteId(sid);
             foreach (Setting setting in siteSettings)
@@ -1326,11 +1332,6 @@ namespace ralmeVio.CMS.Data.Entities
 
             Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();
 
-            // The site version is read after the site settings have been removed above. An empty
-            // result falls back to V2, and any other value must parse as a SiteVersion name or
-            // Enum.Parse throws.
-            string siteVersion = Setting.SiteSettings(sid).Key("SiteVersion");
-            if (string.IsNullOrEmpty(siteVersion)) siteVersion = SiteVersion.V2.ToString();
             listingTemplates = ApplicationListTemplate.List(site.Id, (SiteVersion)Enum.Parse(typeof(SiteVersion), siteVersion));
             foreach (ApplicationListTemplate listTemplate in listingTemplates)
             {
@@ -1347,6 +1348,7 @@ namespace ralmeVio.CMS.Data.Entities
             Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();
                   
             cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteId));
+            cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Site).FullName, siteId));
         }
 
         public static IEnumerable BindSites()
@@ -1491,14 +1493,16 @@ namespace ralmeVio.CMS.Data.Entities
                     if (!syriVoUsers.Contains(us.User.UserName.ToLower()))
                         us.IsActiveUser = true;
 
-                // This reads the setting through Setting.SiteSettings rather than the row written
-                // during disable.
+                // This reads the setting through Setting.SiteSettings, whose cached list the disable
+                // branch evicted after writing the row.
                 if (!string.IsNullOrEmpty(Setting.SiteSettings(siteId).Key(SITE_HAS_HAD_ADVERTISING))) site.EnableAdvertising = true;
             }
             Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();
             
             CacheUtil cache = new CacheUtil();
             cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Site).FullName, siteId));
+            cache.RemoveFromCache(string.Format("{0}_SiteId{1}", typeof(Setting).FullName, siteId));
+            cache.RemoveFromCache(string.Format("{0}_SiteId{1}", typeof(SettingModel).FullName, siteId));
         }
 
         public const string SITE_HAS_HAD_ADVERTISING = "SiteHasHadAdvertising";

@@ -784,6 +784,7 @@ namespace ralmeVio.CMS.Data.Entities
         public void SaveOrUpdate()
         {
             Factory<DataCMSDataContext>.SubmitChanges();
+            new CacheUtil().RemoveFromCache(string.Format("{0}", typeof(SiteAlias).FullName));
         }
 
         internal void Save()

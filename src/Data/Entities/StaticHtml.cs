@@ -702,6 +702,7 @@ namespace ralmeVio.CMS.Data.Entities
                     Factory<DataCMSDataContext>.Remove(statHtmlHistory);
                 statHtml.StaticHtmlHistories = null;
 
+                statHtml.ClearCache();
                 Factory<DataCMSDataContext>.Remove(statHtml);
                 Factory<DataCMSDataContext>.SubmitChanges();
             }
@@ -740,7 +741,7 @@ namespace ralmeVio.CMS.Data.Entities
             {
                 // If the replacement user cannot be found, both fields fall back to the fixed id
                 // 1. The changes go through the setters, so each one is action-logged.
-                User user = User.GetUserById(usedToReplaceCurrentUser);
+                User user = Factory<DataCMSDataContext>.GetEntity<User, int>(usedToReplaceCurrentUser);
                 if (user != null)
                 {
                     if (item.AuthorId == userId) item.AuthorId = usedToReplaceCurrentUser;

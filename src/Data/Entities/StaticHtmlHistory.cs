@@ -354,7 +354,7 @@ namespace ralmeVio.CMS.Data.Entities
             {
                 // The replacement user does not depend on the row, so every iteration returns the
                 // same result.
-                User user = User.GetUserById(usedToReplaceCurrentUser);
+                User user = Factory<DataCMSDataContext>.GetEntity<User, int>(usedToReplaceCurrentUser);
 
                 if (user != null)
                 {

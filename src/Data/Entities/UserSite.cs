@@ -628,7 +628,7 @@ namespace ralmeVio.CMS.Data.Entities
 		}
         public static int SaveChanges(int userSiteId, CheckBoxList ckListGroups, CheckBoxList ckListRoles, int siteId, int userId)
         {
-            UserSite userSite = Factory.GetEntityOrNew<UserSite, int>(userSiteId);
+            UserSite userSite = Factory.GetEntityOrNewNotForPersistence<UserSite, int>(userSiteId);
             userSite.SiteId = siteId;
             if (userSite.Id == 0)
             {
@@ -690,7 +690,7 @@ namespace ralmeVio.CMS.Data.Entities
         }
         public static int SaveChanges(int userSiteId, DropDownList ddlRights, int siteId, int userId)
         {
-            UserSite userSite = Factory.GetEntityOrNew<UserSite, int>(userSiteId);
+            UserSite userSite = Factory.GetEntityOrNewNotForPersistence<UserSite, int>(userSiteId);
             userSite.SiteId = siteId;
             if (userSite.Id == 0)
             {
@@ -734,6 +734,9 @@ namespace ralmeVio.CMS.Data.Entities
             {
                 if (user != null)
                 {
+                    UserSetting.DelUserSettingByUserSite(user.Id);
+                    UserRole.DelUserRoleByUserSite(user.Id);
+                    UserGroup.DelUserGroupByUserSite(user.Id);
                     Factory.Remove<UserSite>(user);
                     Factory.SubmitChanges();
                     
