@@ -47,6 +47,7 @@ namespace ralmeVio.CMS
                 }
                 us.User.LastLogin = System.DateTime.Now;
                 us.LastLogin = System.DateTime.Now;
+                us.User.FailedPasswordAttemptCount = 0;
 
 
                 us.LastIp = HttpContext.Current.Request.ServerVariables["REMOTE_HOST"];

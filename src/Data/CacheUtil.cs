@@ -67,9 +67,14 @@ namespace ralmeVio.CMS.Data
             : this(StorageFile)
         { }
 
+        // The file this instance's entries depend on, and that RemoveFromCache rewrites.
+        private readonly string fileName;
+
         public CacheUtil(string fileName)
             : base(fileName)
-        { }
+        {
+            this.fileName = fileName;
+        }
 
         public override void RemoveFromCache(string name)
         {
@@ -95,7 +100,7 @@ namespace ralmeVio.CMS.Data
             try
             {
 
-                using (StreamWriter sw = new StreamWriter(StorageFile, true))
+                using (StreamWriter sw = new StreamWriter(fileName, true))
                 {
                     // Appending a timestamp changes the file on every clear, even when the name
                     // was not cached.

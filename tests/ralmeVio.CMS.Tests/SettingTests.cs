@@ -281,6 +281,12 @@ namespace ralmeVio.CMS.Tests
             Assert.NotEqual(Guid.Empty, fresh.Id);
             Assert.Null(Setting.GetSettingOrNewBySectionIdAndKey(p.Contact.Id, k + "None").Key);
             Assert.Null(Setting.GetSettingById(fresh.Id));
+
+            // a value stored as null is labelled too
+            Begin();
+            Setting.SaveOrUpdateBySiteIdAndKey(q.Site.Id, k + "Fax", null);
+            Begin();
+            Assert.Equal(new[] { "Site:" + k + "j32d,key:" + k + "Fax" }, Setting.GetSimilarSettingsBySiteIdAndSettingKey(q.Site.Id, k + "Fax").Select(i => i.Text));
         }
 
         [Fact]

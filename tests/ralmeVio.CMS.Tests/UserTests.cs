@@ -101,6 +101,7 @@ namespace ralmeVio.CMS.Tests
             Assert.Equal(1, stored.LoginsNumber);
             Assert.True(stored.LastLogin > before);
             Assert.True(stored.User.LastLogin > before);
+            Assert.True(stored.User.IsInRole(PermissionLevel.Masteradmin));
             UserLogin login = new Factory().FactoryContext.UserLogins.Single(l => l.UserSiteId == member.Id);
             Assert.Equal(page.Session.SessionID, login.SessionID);
             Assert.Equal(page.Request.ServerVariables["REMOTE_HOST"], login.IP);
@@ -175,6 +176,14 @@ namespace ralmeVio.CMS.Tests
             Begin();
             Assert.Equal(0, User.GetUserById(member.UserId).FailedPasswordAttemptCount);
             Assert.NotNull(Authentication.AuthenticateUser(name, "new", member.SiteId));
+
+            // A successful login clears an earlier failure, so scattered mistakes do not add up.
+            Begin();
+            Assert.Throws<Exception>(() => Authentication.AuthenticateUser(name, "wrong", member.SiteId));
+            Begin();
+            Authentication.AuthenticateUser(name, "new", member.SiteId);
+            Begin();
+            Assert.Equal(0, User.GetUserById(member.UserId).FailedPasswordAttemptCount);
 
             // No membership of the site asked for: null for site 0, refused for any other site;
             // an inactive membership counts as none.
@@ -317,7 +326,7 @@ namespace ralmeVio.CMS.Tests
             User user = User.GetUserById(userId);
             Assert.Equal(new[] { name, "Ana Pop", "pa55", "http://ana.example" }, new[] { user.UserName, user.FullName, user.Password, user.WebSite });
             Assert.True(user.IsActive && user.IsApproved);
-            Assert.True(user.IsInRole(PermissionLevel.Masteradmin));
+            Assert.False(user.IsInRole(PermissionLevel.Masteradmin));
             Assert.Equal(userId, User.GetUserByUserName(name, null).Id);
             Assert.Null(User.GetUserByUserName(name, name));
             Assert.Equal(userId, UserSite.GetUserByUsername(name).Id);

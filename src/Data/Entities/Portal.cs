@@ -314,7 +314,7 @@ namespace ralmeVio.CMS.Data.Entities
                 // set. The else branch never sees both filled, so the order of its two checks does
                 // not matter.
                 if (!String.IsNullOrEmpty(adminSql) && ! String.IsNullOrEmpty(resoFilter))
-                    wh = String.Format("({0}And{1})", adminSql, resoFilter);
+                    wh = String.Format("({0} And {1})", adminSql, resoFilter);
                 else
                 {
                     if (!string.IsNullOrEmpty(adminSql))

@@ -782,8 +782,8 @@ namespace ralmeVio.CMS.Data.Entities
         {
             var s1 = AllSetting();
             // Matches a site row or a section row on one of the site's pages; the first match is
-            // returned.
-            s1 = s1.Where(s => (s.SiteId == iSiteID || s.Section.Page.SiteId == iSiteID) && s.Key == sSettingsKey && s.Value == sSettingsValue);
+            // returned. A null value matches a row whose value is null.
+            s1 = s1.Where(s => (s.SiteId == iSiteID || s.Section.Page.SiteId == iSiteID) && s.Key == sSettingsKey && (s.Value == sSettingsValue || (sSettingsValue == null && s.Value == null)));
             return s1.FirstOrDefault();
         }
 

@@ -764,11 +764,11 @@ namespace ralmeVio.CMS.Data.Entities
         }
        
         /// <summary>
-        /// not used for now, so treat every user in super admin role
+        /// True when the user holds the role on any of its sites.
         /// </summary>
         public bool IsInRole(PermissionLevel role)
         {
-            return true;
+            return UserSites.Any(us => us.IsInRole(role));
         }
 
         public static User GetUserById(int userId)
