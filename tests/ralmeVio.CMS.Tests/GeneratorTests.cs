@@ -56,7 +56,7 @@ namespace ralmeVio.CMS.Tests
             var site = new Site { Name = tag, TemplateId = template.Id, DefaultPageId = 0, HomeUrl = "http://" + tag + ".example", WebMasterEmail = "web@" + tag + ".example", IsEnabled = true, InsertTimeStamp = now, UpdateTimeStamp = now };
             int siteId = Site.SaveSiteForGenerator(site);
             SiteAlias.Save(new SiteAlias { SiteId = siteId, Url = tag + ".example", InsertTimeStamp = now, UpdateTimeStamp = now });
-            var page = new Page { ParentPageId = 0, SiteId = siteId, TemplateId = template.Id, PageAlias = gPage.Alias, Title = gPage.Title, PageType = gPage.PageType, Position = 1, InsertTimeStamp = now, UpdateTimeStamp = now };
+            var page = new Page { ParentPageId = 0, SiteId = siteId, TemplateId = template.Id, PageAlias = gPage.Alias, Title = gPage.Title, PageType = gPage.PageType.Value, Position = 1, InsertTimeStamp = now, UpdateTimeStamp = now };
             Page.SavePageForGenerator(page);
             site.DefaultPageId = page.Id;
             Assert.Equal(siteId, Site.SaveSiteForGenerator(site));
@@ -121,6 +121,13 @@ namespace ralmeVio.CMS.Tests
             Assert.Null(Generator_Page.GetGeneratorPageById(-1));
             Assert.Null(Generator_Section.GetGeneratorSectionById(-1));
             Assert.Null(Generator_SectionSetting.GetGeneratorSectionSettingById(-1));
+
+            // a cleared template clears its key; a page of no page type is read as such
+            page.Template = null;
+            Assert.Null(page.TemplateId);
+            new Factory().FactoryContext.ExecuteCommand("UPDATE G_Page SET PageType = NULL WHERE Id = {0}", page.Id);
+            Begin();
+            Assert.Null(Generator_Page.GetGeneratorPageById(page.Id).PageType);
         }
 
         [Fact]

@@ -133,6 +133,7 @@ namespace ralmeVio.CMS.Tests
             Page home = NewPage(site, "Home", PageType.Home, 1);
             Page contact = NewPage(site, "Contact-Us", PageType.ContactUs, 2);
             Page contactTwo = NewPage(site, "contact-office", PageType.ContactUs, 3);
+            NewPage(site, null, PageType.ContactUs, 4);
 
             Begin();
             Hashtable aliases = Page.PagesAlias(site.Id);
@@ -167,6 +168,13 @@ namespace ralmeVio.CMS.Tests
             Assert.Equal(search.Id, AsSite(site.Id, () => Page.DictionaryPagesTypes(site.Id))[PageType.Search]);
             Assert.Contains(AsSite(site.Id, () => Page.GetPagesByType(PageType.Search)), p => p.Id == search.Id);
             Assert.Equal(new[] { search.Id }, AsSite(site.Id, () => PageGroup.ListPages(group.Id)).Select(p => p.Id));
+
+            // a deleted page leaves the maps and lists that were read with it
+            Page.DelPageById(search.Id);
+            Begin();
+            Assert.False(AsSite(site.Id, () => Page.DictionaryPagesTypes(site.Id)).ContainsKey(PageType.Search));
+            Assert.DoesNotContain(AsSite(site.Id, () => Page.GetPagesByType(PageType.Search)), p => p.Id == search.Id);
+            Assert.Empty(AsSite(site.Id, () => PageGroup.ListPages(group.Id)));
         }
 
         // ---- J20 tree and ordering ----
@@ -296,6 +304,7 @@ namespace ralmeVio.CMS.Tests
             two.Save();
             var item = NewMenuItem(site, two);
             Assert.Equal(2, AsSite(site.Id, () => Page.GetPagesBySite(site.Id)).Count);
+            AsSite(site.Id, () => (Page.PagesAlias(site.Id), Page.DictionaryPagesTypes(site.Id), Page.GetPagesByType(PageType.About)));
 
             Begin();
             int[] grants = PageRole.AllPageRoles().Where(r => r.PageId == one.Id).Select(r => r.Id).ToArray();
@@ -309,6 +318,9 @@ namespace ralmeVio.CMS.Tests
             Page.DelPageBySite(site.Id);
             Begin();
             Assert.Empty(AsSite(site.Id, () => Page.GetPagesBySite(site.Id)));
+            Assert.Empty(AsSite(site.Id, () => Page.PagesAlias(site.Id)));
+            Assert.Empty(AsSite(site.Id, () => Page.DictionaryPagesTypes(site.Id)));
+            Assert.DoesNotContain(AsSite(site.Id, () => Page.GetPagesByType(PageType.About)), p => p.Id == two.Id);
             Assert.Empty(PageRole.AllPageRoles().Where(r => r.PageId == two.Id));
             Assert.Null(MenuItem.Get(item.Id));
         }
@@ -444,6 +456,11 @@ namespace ralmeVio.CMS.Tests
             Assert.Equal("about", MenuItem.Get(toAbout.Id).PageToOpen.PageAlias);
             Assert.Equal(toAbout.Id, MenuItem.ListByPageId(about.Id).Single().Id);
             Assert.Equal("http://example.org", MenuItem.Get(toAbout.Id).ExternalLink);
+
+            // an item pointed at another page opens that page
+            MenuItem moved = MenuItem.Get(toHome.Id);
+            moved.Page = Page.GetPageByIdNoCache(about.Id);
+            Assert.Equal("about", moved.PageToOpen.PageAlias);
         }
 
         [Fact]

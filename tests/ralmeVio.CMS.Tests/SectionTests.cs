@@ -80,6 +80,13 @@ namespace ralmeVio.CMS.Tests
                 new object[] { m.Id, m.Title, m.ContentPlaceHolderId, m.ModulePath, m.SectionHtml.Content });
             Assert.Equal(new[] { "red", "12" }, new[] { "Color", "Size" }.Select(k => m.SectionSettings.Single(s => s.Key == f.Tag + k).Value));
             Assert.Equal(new[] { sectionId }, Section.GetSectionByPage(f.Page.Id).Select(s => s.Id));
+
+            // a model goes whole into out-of-process session state, its settings included
+            var stored = new System.IO.MemoryStream();
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stored, m);
+            stored.Position = 0;
+            var back = (SectionModel)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stored);
+            Assert.Equal("12", back.SectionSettings.Single(s => s.Key == f.Tag + "Size").Value);
         }
 
         [Fact]

@@ -382,14 +382,14 @@ namespace ralmeVio.CMS.Data.Entities
             htable = cache.GetFromCache(cacheKey, () =>
             {
                 // Hashtable.Add throws if two default-site pages share an alias, differing only by
-                // case. A null PageAlias throws at ToUpper.
-                foreach (AdminPage item in ListByDefaultSite())
+                // case. A page without an alias is left out.
+                foreach (AdminPage item in ListByDefaultSite().Where(item => item.PageAlias != null))
                 {
                     htable.Add(item.PageAlias.ToUpper(), item.Id);
                 }
 
                 Hashtable htableSite = new Hashtable();
-                foreach (AdminPage item in ListBySite(siteId))
+                foreach (AdminPage item in ListBySite(siteId).Where(item => item.PageAlias != null))
                 {
                     htableSite.Add(item.PageAlias.ToUpper(), item.Id);
                 }
@@ -442,6 +442,8 @@ namespace ralmeVio.CMS.Data.Entities
             retVal = cache.GetFromCache(cacheKey, () =>
             {
                 AdminPage adminPage = ralmeVio.DataCore.Factory<DataCMSDataContext>.GetEntity<AdminPage, int>(adminPageId);
+                // An unknown id gives null, which is not cached.
+                if (adminPage == null) return null;
                 retVal = new AdminPageModel()
                 {
                     PageId = adminPage.Id,

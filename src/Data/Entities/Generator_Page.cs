@@ -27,7 +27,7 @@ namespace ralmeVio.CMS.Data.Entities
 
         private int _Id;
         private string _Alias;
-        private PageType _PageType;
+        private PageType? _PageType;
         private string _Title;
         private int? _TemplateId;
         private PageCategory _PageCategory;
@@ -89,7 +89,7 @@ namespace ralmeVio.CMS.Data.Entities
         }
 
         [Column(Storage = "_PageType", DbType = "int", CanBeNull = true)]
-        public PageType PageType
+        public PageType? PageType
         {
             get
             {
@@ -199,6 +199,8 @@ namespace ralmeVio.CMS.Data.Entities
                 {
                     this.SendPropertyChanging();
                     this._Template.Entity = value;
+                    // The key follows the reference, as the TemplateId setter cannot once it is set.
+                    this._TemplateId = value != null ? value.Id : default(int?);
                     this.SendPropertyChanged("Template");
                 }
             }

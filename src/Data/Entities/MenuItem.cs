@@ -176,6 +176,8 @@ namespace ralmeVio.CMS.Data.Entities
                 {
                     this.SendPropertyChanging();
                     this._Page.Entity = value;
+                    // The key follows the reference, as the PageId setter cannot once it is set.
+                    this._PageId = value != null ? value.Id : default(int);
                     this.SendPropertyChanged("Page");
                 }
             }

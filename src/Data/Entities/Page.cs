@@ -883,7 +883,7 @@ namespace ralmeVio.CMS.Data.Entities
     {
             List<Page> retVal;
             CacheUtil cache = new CacheUtil();
-            // Save removes this key; deleting a page leaves it as it was.
+            // Saving or deleting a page removes this key.
             string cacheKey = string.Format("{0}:PageType:{1}", typeof(Page).FullName, pageType);
             retVal = cache.GetFromCache(cacheKey, () =>
             {
@@ -1136,13 +1136,13 @@ namespace ralmeVio.CMS.Data.Entities
       CacheUtil cache = new CacheUtil();
       string cacheKey = string.Format("PagesAlias_{0}",siteId);
 
-      // Keys are the aliases in upper case, mapped to page ids, so lookups ignore case.
-      // Hashtable.Add throws on a duplicate key, and ToUpper throws on a null alias, so every page
-      // in the site needs a non-null alias that is unique regardless of case.
+      // Keys are the aliases in upper case, mapped to page ids, so lookups ignore case. A page
+      // without an alias is left out. Hashtable.Add throws on a duplicate key, so aliases must be
+      // unique regardless of case.
       retVal = cache.GetFromCache(cacheKey, () =>
       {
           var pagesBySite = GetPagesBySite(siteId);
-        foreach (Page p in pagesBySite)
+        foreach (Page p in pagesBySite.Where(p => p.PageAlias != null))
         {
           retVal.Add(p.PageAlias.ToUpper(), p.Id);
         }
@@ -1163,10 +1163,10 @@ namespace ralmeVio.CMS.Data.Entities
       retVal = cache.GetFromCache(cacheKey, () =>
       {
           var pagesBySite = GetPagesBySite(siteId);
-        foreach (Page p in pagesBySite)
+        foreach (Page p in pagesBySite.Where(p => p.PageAlias != null))
         {
-          // Unlike the Hashtable version, keys keep their case here. A duplicate alias makes Add
-          // throw.
+          // Unlike the Hashtable version, keys keep their case here. A page without an alias is
+          // left out; a duplicate alias makes Add throw.
           retVal.Add(p.PageAlias, p.Id);
         }
         return retVal;
@@ -1329,9 +1329,9 @@ namespace ralmeVio.CMS.Data.Entities
                      Description = l.SectionChange != null ? l.SectionChange.Description : String.Empty
                    };
 
-      // With pageSize 10 and currentPage 2, rows 21 to 30 are taken. itemCount counts every
+      // With pageSize 10 and currentPage 2, rows 11 to 20 are taken. itemCount counts every
       // matching section, not just the rows returned.
-      var resultList = result.Skip(Math.Max(pageSize * currentPage, 0)).Take(pageSize).ToList();
+      var resultList = result.Skip(Math.Max(pageSize * (currentPage - 1), 0)).Take(pageSize).ToList();
 
       int itemCount = result.Count();
 
@@ -1494,6 +1494,10 @@ namespace ralmeVio.CMS.Data.Entities
           cacheKey = string.Format("PagesAlias_Dictionary_{0}", selPages.SiteId);
           cache.RemoveFromCache(cacheKey);
 
+          cache.RemoveFromCache(string.Format("PagesTypes_Dictionary_{0}", selPages.SiteId));
+          cache.RemoveFromCache(string.Format("{0}:PageType:{1}", typeof(Page).FullName, selPages.PageType));
+          cache.RemoveFromCache(string.Format("{0}_{1}", typeof(List<Page>).FullName, selPages.PageGroupId));
+
           // Sections, role grants and menu items that refer to the page are deleted before the
           // page row itself.
           Section.DelSectionByPage(selPages.Id);
@@ -1528,8 +1532,13 @@ namespace ralmeVio.CMS.Data.Entities
       }
 
       CacheUtil pWebCache = new CacheUtil();
-      // This key has the form "<type>_SiteId:<siteId>", as GetPagesBySite reads it.
+      // This key has the form "<type>_SiteId:<siteId>", as GetPagesBySite reads it. The alias and
+      // type maps of the site and every page type list go too.
       pWebCache.RemoveFromCache(typeof(Page).FullName + "_SiteId:" + iSiteID);
+      pWebCache.RemoveFromCache(string.Format("PagesAlias_{0}", iSiteID));
+      pWebCache.RemoveFromCache(string.Format("PagesAlias_Dictionary_{0}", iSiteID));
+      pWebCache.RemoveFromCache(string.Format("PagesTypes_Dictionary_{0}", iSiteID));
+      pWebCache.RemoveFromCacheStartingWith(typeof(Page).FullName + ":PageType:");
     }
 
     /// <summary>

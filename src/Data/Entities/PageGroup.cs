@@ -315,18 +315,6 @@ namespace ralmeVio.CMS.Data.Entities
             if (pageGroup == null)
                 return;
 
-            CacheUtil cache = new CacheUtil();
-            string key = string.Format("{0}_{1}", typeof(List<Page>).FullName, pageGroup.Id);
-            cache.RemoveFromCache(key);
-
-            // The site key uses the siteId argument, not the group's own SiteId. A caller passing
-            // another site leaves this group's site list stale in the cache.
-            key = string.Format("{0}_SiteId_{1}", typeof(PageGroup).FullName, siteId);
-            cache.RemoveFromCache(key);
-
-            key = string.Format("{0}_{1}", typeof(PageGroup).FullName, pageGroup.Id);
-            cache.RemoveFromCache(key);
-
             if (pageGroup != null)
             {
                 // Menu items are removed before their menu, and submitted per menu, so no item row
@@ -355,6 +343,20 @@ namespace ralmeVio.CMS.Data.Entities
                 DataCore.Factory<CMS.Data.DataContext.DataCMSDataContext>.Remove(pageGroup);
                 DataCore.Factory<CMS.Data.DataContext.DataCMSDataContext>.SubmitChanges();
             }
+
+            // The cache is cleared once the deletes are submitted, so a read in between cannot
+            // cache the group again.
+            CacheUtil cache = new CacheUtil();
+            string key = string.Format("{0}_{1}", typeof(List<Page>).FullName, pageGroup.Id);
+            cache.RemoveFromCache(key);
+
+            // The site key uses the siteId argument, not the group's own SiteId. A caller passing
+            // another site leaves this group's site list stale in the cache.
+            key = string.Format("{0}_SiteId_{1}", typeof(PageGroup).FullName, siteId);
+            cache.RemoveFromCache(key);
+
+            key = string.Format("{0}_{1}", typeof(PageGroup).FullName, pageGroup.Id);
+            cache.RemoveFromCache(key);
         }
 
         #endregion

@@ -55,6 +55,7 @@ namespace ralmeVio.CMS.Data.Entities
         public string Content { get; set; }
     }
 
+    [Serializable]
     public class SettingModel
     {
         public string Key { get; set; }
