@@ -584,9 +584,8 @@ namespace ralmeVio.CMS.Data.Entities
                 {
                     var value = Setting.SiteSettings(siteId).Key(item.Value);
                     var expButch = System.Configuration.ConfigurationManager.AppSettings["SettingsKeysWithSearchExpressions"];
-                    // A plain substring test against the configured text, so a key that is part of
-                    // a longer listed name also matches.
-                    if (!string.IsNullOrEmpty(expButch) && expButch.Contains(item.Value))
+                    // The configured text is a comma list of keys; only a whole listed key matches.
+                    if (!string.IsNullOrEmpty(expButch) && expButch.Split(',').Any(k => k.Trim() == item.Value))
                     {
                         int expid;
                         // A numeric value is read as a search expression id. If it does not parse

@@ -277,17 +277,20 @@ namespace ralmeVio.CMS.Data.Entities
         /// </summary>
         public void Save()
         {
+            AdminSectionEvent stored = new Factory().FactoryContext.AdminSectionEvents.GetOriginalEntityState(this);
             if (this.Id == 0)
                 Factory<DataCMSDataContext>.Insert(this);
 
             Factory<DataCMSDataContext>.SubmitChanges();
 
             var cacheUtil = new CacheUtil();
-            // Only the entry for the current SectionId is cleared; if SectionId was changed, the
-            // entry for the former section still holds this event.
+            // The entries of the current SectionId and, when SectionId was changed, of the former
+            // section are cleared.
             var cacheKey = string.Format("{0}_SectionId:{1}", typeof(AdminSectionEvent).FullName, SectionId);
 
             cacheUtil.RemoveFromCache(cacheKey);
+            if (stored != null)
+                cacheUtil.RemoveFromCache(string.Format("{0}_SectionId:{1}", typeof(AdminSectionEvent).FullName, stored.SectionId));
         }
 
         /// <summary>

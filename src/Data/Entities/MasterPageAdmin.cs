@@ -18,8 +18,8 @@ namespace ralmeVio.CMS.Data.Entities
         {
             Factory f = new Factory();
             // Returned in ascending Weight, the order in which the placeholder's entries are meant
-            // to be used.
-            return f.FactoryContext.PlaceHoldersMasterPageAdmins.Where(p => p.Placeholder.Equals(placeh)).OrderBy(o => o.Weight).ToList();
+            // to be used. Stored names are trimmed, as ListDistinctPlaceholders lists them.
+            return f.FactoryContext.PlaceHoldersMasterPageAdmins.Where(p => p.Placeholder.Trim().Equals(placeh)).OrderBy(o => o.Weight).ToList();
         }
 
         public static List<SettingsMasterPageAdmin> GetSettingsByPlaceholderId(Guid id)

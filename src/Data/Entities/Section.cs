@@ -1044,7 +1044,7 @@ namespace ralmeVio.CMS.Data.Entities
 						   PageId = s.Page.Id,
 						   s.Page.PageAlias,
 						   PageTitle = s.Page.Title,
-						   SectionId = s.SectionPage.Id
+						   SectionId = s.Id
 					   };
 
 

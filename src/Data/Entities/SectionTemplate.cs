@@ -383,6 +383,7 @@ namespace ralmeVio.CMS.Data.Entities
         {
            
             SectionTemplate item = Factory<DataCMSDataContext>.GetEntityOrNew<SectionTemplate, Guid>(Setid);  
+            int previousSectionId = item.SectionId;
             // int.Parse and new Guid throw on malformed input and on null. Nothing has been
             // submitted at that point.
             item.SectionId = int.Parse(Sectionid); 
@@ -393,11 +394,13 @@ namespace ralmeVio.CMS.Data.Entities
                 item.Weight = int.Parse(weight);
             else
                 item.Weight = null;
-            // Changes are submitted before Save attaches the audit entries; then the section's
-            // template list (the key SectionTemplate.List reads) is evicted.
+            // Changes are submitted before Save attaches the audit entries; then the template
+            // lists (the key SectionTemplate.List reads) of the section and of the one it left are
+            // evicted.
             Factory<DataCMSDataContext>.SubmitChanges();
             item.Save();
             new CacheUtil().RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, item.SectionId));
+            new CacheUtil().RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, previousSectionId));
             
         }
 
