@@ -149,8 +149,11 @@ namespace ralmeVio.CMS.Tests
             EventCategory shared = NewEventCategory(null, Unique("Holiday"));
             EventCategory other = NewEventCategory(NewSiteId(), Unique("Other site"));
             Assert.NotEqual(0, own.Id);
+            NewEvent(site, shared.Id, "New year", new DateTime(2026, 1, 1));
+            NewEvent(site, shared.Id, "Easter", new DateTime(2026, 4, 5));
 
             Begin();
+            Assert.Equal(2, EventCategory.SelEventCategoryByID(shared.Id).Event.Count);
             var ofSite = EventCategory.SelEventCategory(site).Cast<EventCategory>().Select(c => c.Id).ToList();
             Assert.Contains(own.Id, ofSite);
             Assert.Contains(shared.Id, ofSite);
@@ -334,6 +337,7 @@ namespace ralmeVio.CMS.Tests
             agents.Id = ResourceCategory.InsertResourceCat(agents);
             string globalName = Unique("Global");
             ResourceCategory global = NewFolder(null, globalName);
+            NewFolder(NewSiteId(), "Listings");
 
             Begin();
             Assert.Equal(1, ResourceCategory.SelResCatByCategoryNameCount("Listings", site));
@@ -347,6 +351,7 @@ namespace ralmeVio.CMS.Tests
             Assert.Equal(listings.Id, ResourceCategory.GetResourceCategoryByName(site, "Listings"));
             Assert.Equal(0, ResourceCategory.GetResourceCategoryByName(site, "Listings", agents.Id));
             Assert.Equal(global.Id, ResourceCategory.GetResourceCategoryByName(globalName).Id);
+            Assert.Equal("Listings", ResourceCategory.GetResourceCategoryByName("Listings").CategoryName);
             Assert.Equal(agents.Id, ResourceCategory.SelResourceCategoryByType(ResourceCategoryTypes.Agents, site).Id);
             Assert.Null(ResourceCategory.SelResourceCategoryByType(ResourceCategoryTypes.Listings, site));
             Assert.Equal(agents.Id, ResourceCategory.SelResCatImageGalleryID(site));

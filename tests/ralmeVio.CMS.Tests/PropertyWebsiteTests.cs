@@ -94,11 +94,15 @@ namespace ralmeVio.CMS.Tests
         {
             int siteId = NewSite(), bareAlias = NewAlias(siteId, null);
             NewWebsite(siteId, Next(), "Cottage");
+            // a website that no listing is tied to yet
+            int plot = NewWebsite(siteId, Next(), "Plot").Id;
+            new Factory<DataCMSDataContext>().FactoryContext.ExecuteCommand("UPDATE PropertyWebsites SET ListingId = NULL WHERE Id = {0}", plot);
             Begin();
             Assert.Equal(0, PropertyWebsite.GetBySiteAlias(-5).Id);
             Assert.Null(PropertyWebsite.GetBySiteAlias(bareAlias));
             Assert.Null(PropertyWebsite.Get(-5));
             Assert.Null(PropertyWebsite.CurrentPropertyWebsitesCached(siteId).GetURL("not a number"));
+            Assert.Null(PropertyWebsite.Get(plot).ListingId);
         }
 
         [Fact]
@@ -242,6 +246,9 @@ namespace ralmeVio.CMS.Tests
             stat.Save();
             Begin();
             Assert.Equal("mill2", PropertyWebsiteVisistat.Get(pw.Id).VisistatLogin);
+            new PropertyWebsiteVisistat { PropertyWebsiteId = pw.Id, VisistatDID = "d", VisistatLogin = "mill3", VisistatPassword = "p", VisistatStatCaster = "c" }.Save();
+            Begin();
+            Assert.Equal("mill3", PropertyWebsiteVisistat.Get(pw.Id).VisistatLogin);
             Assert.Equal(template, PropertyWebsite_Automated.Get(automated.Id).TemplateId);
 
             PropertyWebsiteOverride.Get(pw.Id, pageId).Delete();
@@ -454,6 +461,13 @@ namespace ralmeVio.CMS.Tests
             Screenflow.GetById(old.ScreenflowId).Delete();
             Begin();
             Assert.Null(Screenflow.GetById(old.ScreenflowId));
+
+            // a generated session without a listing or website is listed, and a search passes it by
+            Package_Owner lone = NewPackageOwner(siteId, Next(), true);
+            new Screenflow { Package_OwnerId = lone.Id, SiteId = siteId, PropertyWebsiteStatus = (int)PropertyWebsiteStatus.Generated, AgentWebsite = true, Date = DateTime.Now }.SaveScreenflow();
+            Begin();
+            Assert.Equal(new string[] { null }, Names(Package_Owner.GetSource(null, null, byName, false, false, siteId, lone.OwnerId, 0, 10)));
+            Assert.Empty(Names(Package_Owner.GetSource("alpha", null, byName, false, false, siteId, lone.OwnerId, 0, 10)));
         }
     }
 }

@@ -548,8 +548,8 @@ namespace ralmeVio.CMS.Data.Entities
         }
 
         /// <summary>
-        /// Unlike Site and AddedBy, this setter updates neither CategoryId nor the category's side
-        /// of the link. The caller must set CategoryId to match.
+        /// Unlike Site and AddedBy, this setter leaves the category's side of the link alone; it
+        /// keeps CategoryId in step with the reference.
         /// </summary>
         [Association(Name = "EventCategory_Event", Storage = "_Category", ThisKey = "CategoryId", OtherKey = "Id", IsForeignKey = true)]
         public EventCategory Category
@@ -564,6 +564,7 @@ namespace ralmeVio.CMS.Data.Entities
                 {
                     SendPropertyChanging();
                     _Category.Entity = value;
+                    _CategoryId = value != null ? value.Id : default(int);
                     SendPropertyChanged("Category");
                 }
             }

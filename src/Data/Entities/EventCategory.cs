@@ -29,7 +29,7 @@ namespace ralmeVio.CMS.Data.Entities
 
         private EntityRef<Site> site;
 
-        private EntityRef<Event> _Event;
+        private EntitySet<Event> _Event;
 
         #region Extensibility Method Definitions
 
@@ -70,13 +70,13 @@ namespace ralmeVio.CMS.Data.Entities
         #endregion
 
         /// <summary>
-        /// Both refs start out empty, so Site and Event stay null until they are loaded or
-        /// assigned.
+        /// Site stays null until it is loaded or assigned; Event, the category's events, loads
+        /// when it is first read.
         /// </summary>
         public EventCategory()
         {
             site = default(EntityRef<Site>);
-            _Event = default(EntityRef<Event>);
+            _Event = new EntitySet<Event>();
         }
 
         /// <summary>
@@ -186,24 +186,18 @@ namespace ralmeVio.CMS.Data.Entities
         }
         
         /// <summary>
-        /// Joins this category's Id to an event's CategoryId. The setter only swaps the reference
-        /// and updates no key.
+        /// The events whose CategoryId is this category's Id: the other side of Event.Category.
         /// </summary>
-        [Association(Name = "Event_EventCategory", Storage = "_Event", ThisKey = "Id", OtherKey = "CategoryId", IsForeignKey = true)]
-        public Event Event
+        [Association(Name = "EventCategory_Event", Storage = "_Event", ThisKey = "Id", OtherKey = "CategoryId")]
+        public EntitySet<Event> Event
         {
             get
             {
-                return _Event.Entity;
+                return _Event;
             }
             set
             {
-                if ((_Event.Entity != value))
-                {
-                    SendPropertyChanging();
-                    _Event.Entity = value;
-                    SendPropertyChanged("Event");
-                }
+                _Event.Assign(value);
             }
         }
 

@@ -326,14 +326,14 @@ namespace ralmeVio.CMS.Data.Entities
                 {
                     case "ListingName":
                         // A screenflow without a listing leaves ListingName and ListingAddress
-                        // null, and calling ToLower on them here throws.
-                        workingSource = workingSource.Where(d => d.ListingName.ToLower().Contains(searchFor));
+                        // null, and matches no search.
+                        workingSource = workingSource.Where(d => d.ListingName != null && d.ListingName.ToLower().Contains(searchFor));
                         break;
                     case "ListingAddress":
-                        workingSource = workingSource.Where(d => d.ListingAddress.ToLower().Contains(searchFor));
+                        workingSource = workingSource.Where(d => d.ListingAddress != null && d.ListingAddress.ToLower().Contains(searchFor));
                         break;
                     default:
-                        workingSource = workingSource.Where(d => d.ListingName.ToLower().Contains(searchFor) || d.ListingAddress.ToLower().Contains(searchFor));
+                        workingSource = workingSource.Where(d => (d.ListingName != null && d.ListingName.ToLower().Contains(searchFor)) || (d.ListingAddress != null && d.ListingAddress.ToLower().Contains(searchFor)));
                         break;
                 }
             }
@@ -402,10 +402,9 @@ namespace ralmeVio.CMS.Data.Entities
                     DefaultListingMedia = Listing.DefaultMediaUrl(screenflow.ListingId.Value);
                 }
                 ScreenflowId = screenflow.ScreenflowId;
-                // Value is read before the null check below, so a screenflow with no property
-                // website id throws here.
-                PropertyWebsiteId = screenflow.PropertyWebsiteId.Value;
-                ActivepRropertyWebsite = screenflow.PropertyWebsite.Active;
+                // A screenflow with no property website id shows 0 and an inactive website.
+                PropertyWebsiteId = screenflow.PropertyWebsiteId ?? 0;
+                ActivepRropertyWebsite = screenflow.PropertyWebsite != null && screenflow.PropertyWebsite.Active;
                 if (screenflow.PropertyWebsiteId != null)
                 {
                     PropertyWebsite propertyWebsite = PropertyWebsite.Get(screenflow.PropertyWebsiteId.Value);

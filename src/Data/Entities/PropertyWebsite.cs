@@ -28,7 +28,7 @@ namespace ralmeVio.CMS.Data.Entities
         
         private int siteId;
         
-        private int listingId;
+        private int? listingId;
         
         private string listingName;
         
@@ -117,7 +117,7 @@ namespace ralmeVio.CMS.Data.Entities
         }
         
         [global::System.Data.Linq.Mapping.ColumnAttribute(Storage="listingId", DbType="Int NULL")]
-        public int ListingId
+        public int? ListingId
         {
             get
             {

@@ -212,11 +212,19 @@ namespace ralmeVio.CMS.Data.Entities
         {
             Factory factory = new Factory();
             var item = factory.FactoryContext.PropertyWebsiteVisistat.Any(pwv => pwv.PropertyWebsiteId == this.PropertyWebsiteId);
-            // A row that already exists is not inserted again. Its tracked changes are only
-            // submitted.
+            // A row that already exists is not inserted again. When the context does not track
+            // this object, its values go onto the row the context holds, so they are written.
             if (!item)
             {
                 Factory<DataContext.DataCMSDataContext>.Insert(this);
+            }
+            else if (factory.FactoryContext.PropertyWebsiteVisistat.GetOriginalEntityState(this) == null)
+            {
+                PropertyWebsiteVisistat stored = Get(this.PropertyWebsiteId);
+                stored.VisistatDID = this.VisistatDID;
+                stored.VisistatLogin = this.VisistatLogin;
+                stored.VisistatPassword = this.VisistatPassword;
+                stored.VisistatStatCaster = this.VisistatStatCaster;
             }
             Factory<DataContext.DataCMSDataContext>.SubmitChanges();
         }

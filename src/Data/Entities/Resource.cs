@@ -662,8 +662,8 @@ namespace ralmeVio.CMS.Data.Entities
         public static int SelResIdMax()
         {
             IQueryable<Resource> _qResource = AllResource();            
-            // Max over an empty table throws, because the selected type is non-nullable int.
-            int iResMax = _qResource.Select(r => r.Id).Max();
+            // An empty table gives 0.
+            int iResMax = _qResource.Select(r => (int?)r.Id).Max() ?? 0;
 
             return iResMax;
         }

@@ -512,9 +512,9 @@ namespace ralmeVio.CMS.Data.Entities
         public static ResourceCategory GetResourceCategoryByName(string catName)
         {
             var fac = new Factory();
-            // Matches by name across all sites and levels; SingleOrDefault throws when more than
-            // one folder has this name.
-            return fac.FactoryContext.ResourceCategories.Where(rc => rc.CategoryName.Equals(catName)).SingleOrDefault();
+            // Matches by name across all sites and levels; when several folders have this name,
+            // the first one found is returned.
+            return fac.FactoryContext.ResourceCategories.Where(rc => rc.CategoryName.Equals(catName)).FirstOrDefault();
         }
 
         public static ResourceCategory SelResCatByID(int iID)
@@ -673,11 +673,8 @@ namespace ralmeVio.CMS.Data.Entities
 
             Factory<DataCMSDataContext>.SubmitChanges();
 
-            IQueryable<ResourceCategory> realTable = IQueryableListing();
-            // The id returned is the highest CategoryId in the table after the submit, not one
-            // read back from insResource; if another row is inserted between the submit and this
-            // query, a different id comes back.
-            int iNewID = realTable.Select(r => r.Id).Max();
+            // The id is the one the submit wrote back to insResource.
+            int iNewID = insResource.Id;
 
             return iNewID;
         }
