@@ -86,11 +86,12 @@ namespace ralmeVio.CMS.Data
 
         /// <summary>
         /// Removes every entry whose key starts with prefix (a page's model for each site, every
-        /// site's alias map), then rewrites the file once, as RemoveFromCache does.
+        /// site's alias map), then rewrites the file once, as RemoveFromCache does. Mono's cache
+        /// enumerator can give an entry with a null key; it is skipped.
         /// </summary>
         internal void RemoveFromCacheStartingWith(string prefix)
         {
-            foreach (string key in HttpRuntime.Cache.Cast<DictionaryEntry>().Select(e => (string)e.Key).Where(k => k.StartsWith(prefix)).ToList())
+            foreach (string key in HttpRuntime.Cache.Cast<DictionaryEntry>().Select(e => (string)e.Key).Where(k => k != null && k.StartsWith(prefix)).ToList())
                 base.RemoveFromCache(key);
             RefreshStorageFile();
         }
