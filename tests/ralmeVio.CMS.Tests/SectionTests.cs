@@ -207,11 +207,14 @@ namespace ralmeVio.CMS.Tests
             Section.DelSectionByPage(other.Id);
             Begin();
             Assert.Empty(Section.GetSectionByPage(other.Id));
+            Assert.Empty(Models(f, other.Id));
 
             Begin();
+            Assert.Single(Models(f, f.Page.Id));
             Section.DelSectionByModuleType(f.ModuleId);
             Begin();
             Assert.Empty(Section.GetSectionByPage(f.Page.Id));
+            Assert.Empty(Models(f, f.Page.Id));
             Section.DelSection(id);
         }
 

@@ -221,12 +221,18 @@ namespace ralmeVio.CMS.Tests
             Begin();
             Assert.Equal(2, AsSite(id, () => Site.GetSiteById(id).SitePages.Count));
             Assert.Contains(AsSite(id, SiteAlias.GetSitesAlias), a => a.Id == aliasId);
+            Assert.Single(AsSite(id, () => Section.GetSections(homeId)));
+            // SQL Server's foreign keys, which the stand-in does not create: Page.SiteId and Site.DefaultPageId.
+            var keys = new DataCMSDataContext();
+            keys.ExecuteCommand($"CREATE TRIGGER SitePages{id} BEFORE DELETE ON Site WHEN OLD.SiteId = {id} AND EXISTS (SELECT 1 FROM Page WHERE SiteId = OLD.SiteId) BEGIN SELECT RAISE(ABORT, 'Page.SiteId'); END");
+            keys.ExecuteCommand($"CREATE TRIGGER DefaultPage{id} BEFORE DELETE ON Page WHEN OLD.SiteId = {id} AND EXISTS (SELECT 1 FROM Site WHERE DefaultPageId = OLD.PageId) BEGIN SELECT RAISE(ABORT, 'Site.DefaultPageId'); END");
             Begin();
             Site.DeleteSite(id.ToString());
 
             Begin();
             Assert.Null(AsSite(id, () => Site.GetSiteById(id)));
             Assert.Empty(AsSite(id, () => Page.GetPagesBySite(id)));
+            Assert.Empty(AsSite(id, () => Section.GetSections(homeId)));
             Assert.DoesNotContain(AsSite(id, SiteAlias.GetSitesAlias), a => a.Id == aliasId);
             var db = new DataCMSDataContext();
             Assert.Null(Site.GetSiteByIdNoCache(id).Name);

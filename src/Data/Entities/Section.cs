@@ -1240,7 +1240,7 @@ namespace ralmeVio.CMS.Data.Entities
 					DataCore.Factory<CMS.Data.DataContext.DataCMSDataContext>.SubmitChanges();
 				}
 				// Removes the per-section setting, model and template entries for each deleted
-				// section. The page's section list entry is removed once after the loop.
+				// section. The page's section and model list entries are removed once after the loop.
 				cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Setting).FullName, oSec.Id));
 
 				cache.RemoveFromCache(string.Format("{0}_SectionId{1}", typeof(Setting).FullName, oSec.Id));
@@ -1250,6 +1250,7 @@ namespace ralmeVio.CMS.Data.Entities
 			}
 
 			cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Section).FullName, iPageID));
+			cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionModel).FullName, iPageID));
 
 		}
 
@@ -1267,10 +1268,11 @@ namespace ralmeVio.CMS.Data.Entities
 					DataCore.Factory<CMS.Data.DataContext.DataCMSDataContext>.SubmitChanges();
 				}
 				// Sections of one module type can sit on many pages, so each section's own page
-				// list entry is removed here.
+				// list entries are removed here.
 				cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Setting).FullName, oSec.Id));
 				cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, oSec.Id));
 				cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Section).FullName, oSec.PageId));
+				cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionModel).FullName, oSec.PageId));
 
 				cache.RemoveFromCache(string.Format("{0}_SectionId{1}", typeof(Setting).FullName, oSec.Id));
 				cache.RemoveFromCache(string.Format("{0}_SectionSettings_SectionId:{1}", typeof(SettingModel).FullName, oSec.Id));

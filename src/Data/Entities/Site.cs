@@ -1261,10 +1261,10 @@ namespace ralmeVio.CMS.Data.Entities
 
         /// <summary>
         /// Deletes a site in stages, each followed by SubmitChanges: aliases, then page sections,
-        /// then site settings, then listing templates, then the site row. A failure partway leaves
-        /// the stages already submitted in place. The site and its pages are read from the database,
-        /// not the cache, so they can be removed. A non-numeric siteId throws at int.Parse before
-        /// anything is removed.
+        /// then site settings, then listing templates and the default page reference, then that page
+        /// and the site row. A failure partway leaves the stages already submitted in place. The site
+        /// and its pages are read from the database, not the cache, so they can be removed. A
+        /// non-numeric siteId throws at int.Parse before anything is removed.
         /// </summary>
         public static void DeleteSite(string siteId)
         {
@@ -1305,10 +1305,11 @@ namespace ralmeVio.CMS.Data.Entities
                     cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Setting).FullName, section.Id));
                     cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, section.Id));
                     cache.RemoveFromCache(string.Format("{0}_{1}", typeof(Section).FullName, page.Id));
+                    cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionModel).FullName, page.Id));
                 }
-                // The default page is kept while its sections are removed, so the site row, which
-                // still references it through DefaultPageId, can be removed first without breaking
-                // that reference; the page itself is removed after the site row, below.
+                // The default page is kept while the site row still references it through
+                // DefaultPageId; below, that reference is cleared first, then the page and the
+                // site row, which the page references through SiteId, are removed together.
                 if (page.Id != defaultPageId)
                     Factory<Data.DataContext.DataCMSDataContext>.Remove(page);
 
@@ -1341,10 +1342,11 @@ namespace ralmeVio.CMS.Data.Entities
                 cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteId));
             }
 
-            Factory<Data.DataContext.DataCMSDataContext>.Remove(site); 
+            site.DefaultPage = null;
             Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();  
             foreach (Page page in pages.Where(p => p.Id == defaultPageId))
                 Factory<Data.DataContext.DataCMSDataContext>.Remove(page);
+            Factory<Data.DataContext.DataCMSDataContext>.Remove(site);
             Factory<Data.DataContext.DataCMSDataContext>.SubmitChanges();
                   
             cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteId));
