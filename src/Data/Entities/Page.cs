@@ -825,8 +825,7 @@ namespace ralmeVio.CMS.Data.Entities
     private static IQueryable<Page> AllPage()
     {
       Factory pFactory = new Factory();
-      Table<Page> myObject = pFactory.FactoryContext.Pages;
-      return myObject;
+      return pFactory.FactoryContext.Pages;
     }
 
     /// <summary>
@@ -973,8 +972,8 @@ namespace ralmeVio.CMS.Data.Entities
       foreach (int? pageId in result)
       {
         // This copy to a local stops the query expression from capturing the loop variable.
-        int pageId1 = pageId.Value;
-        retVal.AddRange(pFactory.FactoryContext.Pages.Where(p => p.Id == pageId1).ToList());
+        int parentId = pageId.Value;
+        retVal.AddRange(pFactory.FactoryContext.Pages.Where(p => p.Id == parentId).ToList());
       }
 
       var resultList = retVal.ToList();
@@ -1345,9 +1344,7 @@ namespace ralmeVio.CMS.Data.Entities
     public static IEnumerable BindPages()
     {
       Factory pFactory = new Factory();
-      Table<Page> myObject = pFactory.FactoryContext.Pages;
-
-      return myObject.Select(p => new { Title = p.Title, Id = p.Id }).ToList();
+      return pFactory.FactoryContext.Pages.Select(p => new { Title = p.Title, Id = p.Id }).ToList();
     }
 
     /// <summary>
@@ -1376,7 +1373,7 @@ namespace ralmeVio.CMS.Data.Entities
 
       // Values below 2001 mean no subpage type is in use yet. Otherwise the next one is max + 1,
       // so 2003 gives 2004.
-      if ((int)retVal < 2001)
+      if (retVal < PageType.Subpage1)
         retVal = PageType.Subpage1;
       else
         retVal = (PageType)((int)retVal + 1);
