@@ -312,8 +312,7 @@ namespace ralmeVio.CMS.Data.Entities
 		public static IQueryable<PageRole> AllPageRoles()
 		{
 			var factory = new Factory<DataCMSDataContext>();
-			var t = factory.FactoryContext.PageRoles;
-			return t;
+			return factory.FactoryContext.PageRoles;
 		}
 
 		public static PageRole GetPageRoleById(int iId)
