@@ -460,8 +460,8 @@ namespace ralmeVio.CMS.Data.Entities
                 Factory f = new Factory();
                 // If a site-specific row exists, its values replace the page's SiteId, TemplateId,
                 // PageVersion, Title, ShortDescription and Position.
-                AdminPageSite aps = f.FactoryContext.AdminPageSites.FirstOrDefault(aps2 => aps2.PageId == adminPageId && aps2.SiteId == siteId);
-                if (aps != null && aps != null)
+                AdminPageSite aps = f.FactoryContext.AdminPageSites.FirstOrDefault(p => p.PageId == adminPageId && p.SiteId == siteId);
+                if (aps != null)
                 {
                     retVal.SiteId = aps.SiteId;
                     retVal.TemplateId = aps.TemplateId;
@@ -504,8 +504,7 @@ namespace ralmeVio.CMS.Data.Entities
                     qry = qry.Where(x => x.SiteId == int.Parse(selectedSite));
                 }
             }
-            var qry1 = qry.AddCriteriaTree(queryString, true);
-            qry = qry1.AddOrder(orderBy, true);
+            qry = qry.AddCriteriaTree(queryString, true).AddOrder(orderBy, true);
             // The total is counted after filtering and before Skip/Take, so it covers every match
             // and not just this page.
             int totalItemCount = qry.Count();
@@ -571,8 +570,7 @@ namespace ralmeVio.CMS.Data.Entities
         public static IQueryable<AdminPage> GetAdminPages()
         {
             Factory f = new Factory();
-            var retval = f.FactoryContext.AdminPages;
-            return retval;
+            return f.FactoryContext.AdminPages;
         }
 
         /// <summary>
@@ -612,18 +610,18 @@ namespace ralmeVio.CMS.Data.Entities
         {
             int retval = -1;
             Factory f = new Factory();
-            int? retVal2 = null;
+            int? pageId = null;
             if (f.FactoryContext.AdminPageSites.Any(p => p.Page.PageAlias == pageAlias && p.SiteId == siteId))
-                retVal2 = f.FactoryContext.AdminPageSites.Where(p => p.Page.PageAlias == pageAlias && p.SiteId == siteId).Select(p => p.PageId).FirstOrDefault();
+                pageId = f.FactoryContext.AdminPageSites.Where(p => p.Page.PageAlias == pageAlias && p.SiteId == siteId).Select(p => p.PageId).FirstOrDefault();
 
-            if (!retVal2.HasValue && f.FactoryContext.AdminPages.Any(p => p.PageAlias == pageAlias && p.SiteId == siteId))
-                retVal2 = f.FactoryContext.AdminPages.Where(p => p.PageAlias == pageAlias && p.SiteId == siteId).Select(p => p.Id).FirstOrDefault();
+            if (!pageId.HasValue && f.FactoryContext.AdminPages.Any(p => p.PageAlias == pageAlias && p.SiteId == siteId))
+                pageId = f.FactoryContext.AdminPages.Where(p => p.PageAlias == pageAlias && p.SiteId == siteId).Select(p => p.Id).FirstOrDefault();
 
-            if (!retVal2.HasValue && f.FactoryContext.AdminPages.Any(p => p.PageAlias == pageAlias))
-                retVal2 = f.FactoryContext.AdminPages.Where(p => p.PageAlias == pageAlias).Select(p => p.Id).FirstOrDefault();
+            if (!pageId.HasValue && f.FactoryContext.AdminPages.Any(p => p.PageAlias == pageAlias))
+                pageId = f.FactoryContext.AdminPages.Where(p => p.PageAlias == pageAlias).Select(p => p.Id).FirstOrDefault();
 
-            if (retVal2.HasValue)
-                retval = retVal2.Value;
+            if (pageId.HasValue)
+                retval = pageId.Value;
             return retval;
         }
 
@@ -709,10 +707,10 @@ namespace ralmeVio.CMS.Data.Entities
             Factory<DataCMSDataContext>.SubmitChanges();
 
             CacheUtil cache = new CacheUtil();
-            string cacheKey = string.Format(string.Format("{0}_PageId:{1}_", typeof(AdminPageModel).FullName, this.Id));
+            string cacheKey = string.Format("{0}_PageId:{1}_", typeof(AdminPageModel).FullName, this.Id);
             // A shared page (SiteId null) is listed under "_SiteId:null", and its alias key
             // "AdminPagesAlias_" is the start of every site's map, which all hold it.
-            string cacheKeySiteSpecific = string.Format(string.Format("{0}_SiteId:{1}", typeof(AdminPage).FullName, this.SiteId?.ToString() ?? "null"));
+            string cacheKeySiteSpecific = string.Format("{0}_SiteId:{1}", typeof(AdminPage).FullName, this.SiteId?.ToString() ?? "null");
             string cacheKeyAlias = string.Format("AdminPagesAlias_{0}", this.SiteId);
 
             cache.RemoveFromCacheStartingWith(cacheKey);
