@@ -195,7 +195,7 @@ namespace ralmeVio.CMS.Data.Entities
                 Generator_Template previousValue = this._Template.Entity;
                 // This is a reference comparison. Two distinct template objects with the same Id
                 // still count as a change.
-                if (((object)previousValue != (object)value))
+                if ((previousValue != value))
                 {
                     this.SendPropertyChanging();
                     this._Template.Entity = value;
