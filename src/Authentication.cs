@@ -17,11 +17,11 @@ namespace ralmeVio.CMS
         public static CMSPrincipal AuthenticateUser(string userName, string password, int siteId)
         {
             Factory cdc = new Factory();
-            int countA = cdc.FactoryContext.Users.Where(u => u.UserName == userName).Count();
-            if (countA < 1) throw (new Exception("Invalid username or password!"));
+            int userNameCount = cdc.FactoryContext.Users.Where(u => u.UserName == userName).Count();
+            if (userNameCount < 1) throw (new Exception("Invalid username or password!"));
 
-            int count5 = cdc.FactoryContext.Users.Where(u => u.UserName == userName && u.IsActive == true).Count();
-            if (count5 < 1) throw (new Exception("User locked!"));
+            int activeUserCount = cdc.FactoryContext.Users.Where(u => u.UserName == userName && u.IsActive == true).Count();
+            if (activeUserCount < 1) throw (new Exception("User locked!"));
 
             var users = cdc.FactoryContext.Users.Where(u => u.UserName == userName && u.Password == password);
             int count = users.Count();
