@@ -35,9 +35,9 @@ namespace ralmeVio.CMS.Data
         private static string StorageFile
         {
             get {
-                string dir = string.Empty;
+                string filePath = string.Empty;
                 if (HttpContext.Current != null)
-                    dir = HttpContext.Current.Server.MapPath(string.Format("{0}/Site_{1}.cache", ConfigurationManager.AppSettings["CMS_CacheDependencyFolder"], SiteId));
+                    filePath = HttpContext.Current.Server.MapPath(string.Format("{0}/Site_{1}.cache", ConfigurationManager.AppSettings["CMS_CacheDependencyFolder"], SiteId));
                 else
                 {
                     string configKey = "CMS_CacheDependencyFolder";
@@ -45,21 +45,21 @@ namespace ralmeVio.CMS.Data
                     // back to the general local folder setting.
                     string folder = ConfigurationManager.AppSettings[configKey + "_Local_" + System.Environment.MachineName];
                     if (string.IsNullOrEmpty(folder)) folder = ConfigurationManager.AppSettings[configKey + "_Local"];
-                    dir = string.Format("{0}\\Site_{1}.cache", folder, SiteId);
+                    filePath = string.Format("{0}\\Site_{1}.cache", folder, SiteId);
                 }
 
                 try
                 {
                     // The file is created empty if absent so it exists before it is used as a
                     // dependency; creation errors are logged and the path is still returned.
-                    if (!File.Exists(dir))
-                        File.Create(dir).Dispose();
+                    if (!File.Exists(filePath))
+                        File.Create(filePath).Dispose();
                 }
                 catch (Exception ex)
                 {
                     ObjectDumper.Error(ex);
                 }
-                return dir;
+                return filePath;
             }
         }
 
