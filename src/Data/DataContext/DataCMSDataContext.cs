@@ -74,12 +74,11 @@ namespace ralmeVio.CMS.Data.DataContext
         #endregion
 
         /// <summary>
-        /// Hides the base method so the tables below go through this single point. The base already
-        /// returns a typed Table, so the cast never changes the result.
+        /// Hides the base method so the tables below go through this single point.
         /// </summary>
         internal Table<TEntity> GetTable<TEntity>() where TEntity : class
         {
-            return (Table<TEntity>)base.GetTable<TEntity>();
+            return base.GetTable<TEntity>();
         }
         #region Entity Tables
         ///<summary>
