@@ -767,9 +767,9 @@ namespace ralmeVio.CMS.Data.Entities
         public static Setting SelSettingBySiteIdSettingsKey(int iSiteID, string sSettingsKey)
         {
             // Only direct site rows are matched; section rows on the site's pages are not.
-            var s1 = AllSetting();
-            s1 = s1.Where(s => s.SiteId == iSiteID && s.Key == sSettingsKey);
-            return s1.FirstOrDefault();
+            var query = AllSetting();
+            query = query.Where(s => s.SiteId == iSiteID && s.Key == sSettingsKey);
+            return query.FirstOrDefault();
         }
         /// <summary>
         /// Selecteaza o setare identificate dupa SiteId si SettingsKey
@@ -780,11 +780,11 @@ namespace ralmeVio.CMS.Data.Entities
         /// <returns></returns>
         public static Setting SelSettingBySiteIdSettingsKeySettingsValue(int iSiteID, string sSettingsKey, string sSettingsValue)
         {
-            var s1 = AllSetting();
+            var query = AllSetting();
             // Matches a site row or a section row on one of the site's pages; the first match is
             // returned. A null value matches a row whose value is null.
-            s1 = s1.Where(s => (s.SiteId == iSiteID || s.Section.Page.SiteId == iSiteID) && s.Key == sSettingsKey && (s.Value == sSettingsValue || (sSettingsValue == null && s.Value == null)));
-            return s1.FirstOrDefault();
+            query = query.Where(s => (s.SiteId == iSiteID || s.Section.Page.SiteId == iSiteID) && s.Key == sSettingsKey && (s.Value == sSettingsValue || (sSettingsValue == null && s.Value == null)));
+            return query.FirstOrDefault();
         }
 
         /// <summary>
@@ -795,9 +795,9 @@ namespace ralmeVio.CMS.Data.Entities
         /// <returns></returns>
         public static Setting SelSettingBySectionIdSettingsKey(int iSectionID, string sSettingsKey)
         {
-            var s1 = AllSetting();
-            s1 = s1.Where(s => s.SectionId == iSectionID && s.Key == sSettingsKey);
-            return s1.FirstOrDefault();
+            var query = AllSetting();
+            query = query.Where(s => s.SectionId == iSectionID && s.Key == sSettingsKey);
+            return query.FirstOrDefault();
         }
         
         /// <summary>
@@ -1161,10 +1161,10 @@ namespace ralmeVio.CMS.Data.Entities
         /// <param name="iSectionID">sectionId</param>
         public static void DelSectionSettings(int iSectionID)
         {
-            var s1 = AllSetting();
-            s1 = s1.Where(s => s.SectionId == iSectionID);
+            var query = AllSetting();
+            query = query.Where(s => s.SectionId == iSectionID);
             // Each row is removed and submitted on its own, and the cache is cleared per row.
-            foreach (Setting s in s1)
+            foreach (Setting s in query)
             {
                 if (s != null)
                 {
@@ -1282,7 +1282,7 @@ namespace ralmeVio.CMS.Data.Entities
         }
         #endregion GetSiteSettings
 
-        #region GetSiteSettings
+        #region GetSectionSettings
         /// <summary>
         /// Returneaza setarile asociate unei sectiuni
         /// </summary>
@@ -1313,6 +1313,6 @@ namespace ralmeVio.CMS.Data.Entities
 
             return settingsList;
         }
-        #endregion GetSiteSettings
+        #endregion GetSectionSettings
     }
 }
