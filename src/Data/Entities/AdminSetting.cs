@@ -290,8 +290,7 @@ namespace ralmeVio.CMS.Data.Entities
 			var dbValues = cacheUtil.GetFromCache(cacheKey,
 				() =>
 				{
-					var _retVal = f.FactoryContext.AdminSettings.Where(s => s.SectionId == null && s.SiteId == null).ToList();
-					return _retVal;
+					return f.FactoryContext.AdminSettings.Where(s => s.SectionId == null && s.SiteId == null).ToList();
 				});
 
 			retVal = dbValues.Copy();
@@ -344,8 +343,7 @@ namespace ralmeVio.CMS.Data.Entities
 			var dbValues = cacheUtil.GetFromCache(cacheKey,
 				()=>
 				{
-					var _retVal = f.FactoryContext.AdminSettings.Where(s => s.SectionId == sectionId).ToList();
-					return _retVal;
+					return f.FactoryContext.AdminSettings.Where(s => s.SectionId == sectionId).ToList();
 				});
 
 			retVal = dbValues.Copy();
