@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
 using System.Data;
-using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using ralmeVio.CMS.Data.DataContext;
