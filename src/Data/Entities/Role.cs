@@ -424,8 +424,7 @@ namespace ralmeVio.CMS.Data.Entities
         /// <returns>Role result</returns>
         public static Role GetRoleById(int roleId)
         {
-            var _Result = Factory<DataCMSDataContext>.GetEntity<Role,int>(roleId);
-            return _Result;
+            return Factory<DataCMSDataContext>.GetEntity<Role,int>(roleId);
         }
 
         /// <summary>
