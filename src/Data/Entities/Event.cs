@@ -689,9 +689,9 @@ namespace ralmeVio.CMS.Data.Entities
             var factory = new Factory();
             // Runs from the first of the month to its last day, both compared by date alone, so
             // events at any time of the last day match.
-            var data1 = factory.FactoryContext.Events.AddCriteriaTree(searchCriteria, true).Where(n => n.EventDate.Date >= new DateTime(data.Year, data.Month, 1) &&
+            var events = factory.FactoryContext.Events.AddCriteriaTree(searchCriteria, true).Where(n => n.EventDate.Date >= new DateTime(data.Year, data.Month, 1) &&
                                                                                                        n.EventDate.Date <= new DateTime(data.Year, data.Month, 1).AddMonths(1).AddDays(-1));
-            return data1.ToList();
+            return events.ToList();
         }
 
         #endregion

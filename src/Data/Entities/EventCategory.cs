@@ -245,8 +245,8 @@ namespace ralmeVio.CMS.Data.Entities
         public static void DelEventCategory(int iID)
         {
             var factory = new Factory();
-            var eventQuery = factory.FactoryContext.EventCategories.Single(n => n.Id == iID);
-            factory.FactoryContext.EventCategories.DeleteOnSubmit(eventQuery);
+            var category = factory.FactoryContext.EventCategories.Single(n => n.Id == iID);
+            factory.FactoryContext.EventCategories.DeleteOnSubmit(category);
             factory.FactoryContext.SubmitChanges();
         }
 
@@ -256,8 +256,8 @@ namespace ralmeVio.CMS.Data.Entities
         public static EventCategory SelEventCategoryByID(int iId)
         {
             var factory = new Factory();
-            var eventQuery = factory.FactoryContext.EventCategories.Where(n => n.Id == iId).FirstOrDefault();
-            return eventQuery;
+            var category = factory.FactoryContext.EventCategories.Where(n => n.Id == iId).FirstOrDefault();
+            return category;
         }
 
         /// <summary>

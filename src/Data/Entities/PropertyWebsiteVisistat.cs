@@ -211,10 +211,10 @@ namespace ralmeVio.CMS.Data.Entities
         public void Save()
         {
             Factory factory = new Factory();
-            var item = factory.FactoryContext.PropertyWebsiteVisistat.Any(pwv => pwv.PropertyWebsiteId == this.PropertyWebsiteId);
+            var exists = factory.FactoryContext.PropertyWebsiteVisistat.Any(pwv => pwv.PropertyWebsiteId == this.PropertyWebsiteId);
             // A row that already exists is not inserted again. When the context does not track
             // this object, its values go onto the row the context holds, so they are written.
-            if (!item)
+            if (!exists)
             {
                 Factory<DataContext.DataCMSDataContext>.Insert(this);
             }

@@ -250,10 +250,10 @@ namespace ralmeVio.CMS.Data.Entities
         }
         public static void Delete(int iID)
         {
-            TipDescriptions property = GetById(iID);
-            if ((property != null))
+            TipDescriptions tipDescription = GetById(iID);
+            if ((tipDescription != null))
             {
-                Factory<DataCMSDataContext>.Remove<TipDescriptions>(property);
+                Factory<DataCMSDataContext>.Remove<TipDescriptions>(tipDescription);
                 Factory<DataCMSDataContext>.SubmitChanges();
             }
         }
