@@ -262,7 +262,6 @@ namespace ralmeVio.CMS.Data.Entities
         {
             // Reads the lazily loaded Screenflows set of this entity and filters it in memory, so
             // each call loads the whole set. A session with no website yet is no usable credit.
-            Factory factory = new Factory();
             var screenFlows = Screenflows.Where(s => s.PropertyWebsite != null && s.PropertyWebsite.Active);
             return screenFlows.ToList();
         }
@@ -292,7 +291,7 @@ namespace ralmeVio.CMS.Data.Entities
             int topNumber = Math.Max(pageSize * curentPageIndex, 0);
 
             // Only screenflows with website status 3 are listed.
-            var source = factory.FactoryContext.Screenflows.Where(s => s.PropertyWebsiteStatus == 3);
+            var source = factory.FactoryContext.Screenflows.Where(s => s.PropertyWebsiteStatus == (int)PropertyWebsiteStatus.Generated);
 
             if (masteradmin)
             {
