@@ -290,7 +290,7 @@ namespace ralmeVio.CMS.Data.Entities
 
             int topNumber = Math.Max(pageSize * curentPageIndex, 0);
 
-            // Only screenflows with website status 3 are listed.
+            // Only screenflows whose website is generated are listed.
             var source = factory.FactoryContext.Screenflows.Where(s => s.PropertyWebsiteStatus == (int)PropertyWebsiteStatus.Generated);
 
             if (masteradmin)
