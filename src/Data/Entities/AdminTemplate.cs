@@ -218,9 +218,9 @@ namespace ralmeVio.CMS.Data.Entities
             }
 
             // Evicted whether or not a row existed.
-            var cachUtil = new CacheUtil();
+            var cacheUtil = new CacheUtil();
             var key = string.Format("{0}_{1}", typeof(AdminTemplate).FullName, adminTemplateId);
-            cachUtil.RemoveFromCache(key);                    
+            cacheUtil.RemoveFromCache(key);                    
         }
     }
 }

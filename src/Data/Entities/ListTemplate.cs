@@ -442,8 +442,8 @@ namespace ralmeVio.CMS.Data.Entities
 
             // This runs even when no template was found. The key is the type's full name, an
             // underscore and the Id.
-            CacheUtil db = new CacheUtil();
-            db.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, Id));
+            CacheUtil cache = new CacheUtil();
+            cache.RemoveFromCache(string.Format("{0}_{1}", typeof(SectionTemplate).FullName, Id));
             
         }
     }

@@ -330,10 +330,10 @@ namespace ralmeVio.CMS.Data.Entities
         /// <returns>List of ListTemplate</returns>
         public static List<ListTemplate> List(int sectionId)
         {
-            var db = new CacheUtil();
+            var cache = new CacheUtil();
             // Results are cached per section. For section 12 the key is
             // "ralmeVio.CMS.Data.Entities.ListTemplate_12".
-            var retVal = db.GetFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, sectionId), () =>
+            var retVal = cache.GetFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, sectionId), () =>
             {
                 var templates = AllSectionTemplate()
                         .Where(st => st.SectionId == sectionId)
@@ -412,10 +412,10 @@ namespace ralmeVio.CMS.Data.Entities
                 Factory<DataCMSDataContext>.Remove(secTemp);
                 Factory<DataCMSDataContext>.SubmitChanges();
 
-                CacheUtil db = new CacheUtil();
+                CacheUtil cache = new CacheUtil();
                 // The key uses the SectionId read from the deleted entity, which is still held in
                 // memory after the submit.
-                db.RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName,secTemp.SectionId));
+                cache.RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName,secTemp.SectionId));
             }
         
         }
@@ -438,8 +438,8 @@ namespace ralmeVio.CMS.Data.Entities
                 }
             }
 
-            CacheUtil db = new CacheUtil();
-            db.RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, iSectionID));
+            CacheUtil cache = new CacheUtil();
+            cache.RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, iSectionID));
         }
 
         /// <summary>
@@ -459,8 +459,8 @@ namespace ralmeVio.CMS.Data.Entities
                 }
                 // Clears the key for each row's own section, so a template used in several
                 // sections clears each one.
-                CacheUtil db = new CacheUtil();
-                db.RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, item.SectionId));
+                CacheUtil cache = new CacheUtil();
+                cache.RemoveFromCache(string.Format("{0}_{1}", typeof(ListTemplate).FullName, item.SectionId));
             }
 
         }

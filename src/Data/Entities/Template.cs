@@ -538,10 +538,10 @@ namespace ralmeVio.CMS.Data.Entities
         public static Template GetTemplateById(int templateId)
         {
             Template retVal;
-            var acc = new CacheUtil();
+            var cache = new CacheUtil();
             // The factory runs only on a cache miss. The key is the type's full name plus the id,
             // for example "<FullName>_7".
-            retVal = acc.GetFromCache($"{typeof(Template).FullName}_{templateId}", () =>
+            retVal = cache.GetFromCache($"{typeof(Template).FullName}_{templateId}", () =>
             {
                 retVal = DataCore.Factory<DataCMSDataContext>.GetEntity<Template, int>(templateId);
                 return retVal;
@@ -642,10 +642,10 @@ namespace ralmeVio.CMS.Data.Entities
                 DataCore.Factory<DataCMSDataContext>.Remove<Template>(template);
                 DataCore.Factory<DataCMSDataContext>.SubmitChanges();
             }
-            var acc = new CacheUtil();
+            var cache = new CacheUtil();
             // The cache entry is removed even when no template was found, so a stale cached copy
             // cannot outlive the row.
-            acc.RemoveFromCache($"{typeof(Template).FullName}_{iId}");
+            cache.RemoveFromCache($"{typeof(Template).FullName}_{iId}");
         }
         public static int SaveChanges(int templateId, String name, String basePath, string siteId)
         {
@@ -672,10 +672,10 @@ namespace ralmeVio.CMS.Data.Entities
             DataCore.Factory<DataCMSDataContext>.SubmitChanges();
 
             template.Save();
-            var acc = new CacheUtil();
+            var cache = new CacheUtil();
             // The cache key must match the format used in GetTemplateById, or stale entries
             // survive the update.
-            acc.RemoveFromCache($"{typeof(Template).FullName}_{template.Id}");
+            cache.RemoveFromCache($"{typeof(Template).FullName}_{template.Id}");
             // For a new template, this is the database-generated id.
             return template.Id;
         }
