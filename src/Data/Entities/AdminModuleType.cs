@@ -223,11 +223,11 @@ namespace ralmeVio.CMS.Data.Entities
 
         public static void DelModuleTypeById(int moduleTypeId)
         {
-            var bs = GetAdminModuleTypeById(moduleTypeId);
+            var moduleType = GetAdminModuleTypeById(moduleTypeId);
 
-            if (bs != null)
+            if (moduleType != null)
             {
-                Factory<DataCMSDataContext>.Remove(bs);
+                Factory<DataCMSDataContext>.Remove(moduleType);
                 // Only the module type row is removed here; sections still pointing to it are not
                 // deleted first.
                 Factory<DataCMSDataContext>.SubmitChanges();

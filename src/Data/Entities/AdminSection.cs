@@ -513,21 +513,21 @@ namespace ralmeVio.CMS.Data.Entities
 
         public static void DelAdminSectionById(int adminSectionId)
         {
-            var bs = GetNoCache(adminSectionId);
+            var section = GetNoCache(adminSectionId);
 
-            if (bs != null)
+            if (section != null)
             {
                 // Settings and events are removed before the section itself, so no child rows
                 // still point at it when it is deleted.
                 AdminSetting.DeleteByAdminSectionId(adminSectionId);
                 AdminSectionEvent.DeleteBySectionId(adminSectionId);
-                Factory<DataCMSDataContext>.Remove(bs);
+                Factory<DataCMSDataContext>.Remove(section);
                 Factory<DataCMSDataContext>.SubmitChanges();
 
                 var cu = new CacheUtil();
-                // bs stays readable after removal, so its PageId still names the cache key to
+                // section stays readable after removal, so its PageId still names the cache key to
                 // clear.
-                cu.RemoveFromCache(typeof(AdminSection).FullName + "_" + bs.PageId);
+                cu.RemoveFromCache(typeof(AdminSection).FullName + "_" + section.PageId);
             }
 
         }
@@ -583,9 +583,9 @@ namespace ralmeVio.CMS.Data.Entities
                 if (item.LoadFromSettings)
                 {
                     var value = Setting.SiteSettings(siteId).Key(item.Value);
-                    var expButch = System.Configuration.ConfigurationManager.AppSettings["SettingsKeysWithSearchExpressions"];
+                    var searchExpressionKeys = System.Configuration.ConfigurationManager.AppSettings["SettingsKeysWithSearchExpressions"];
                     // The configured text is a comma list of keys; only a whole listed key matches.
-                    if (!string.IsNullOrEmpty(expButch) && expButch.Split(',').Any(k => k.Trim() == item.Value))
+                    if (!string.IsNullOrEmpty(searchExpressionKeys) && searchExpressionKeys.Split(',').Any(k => k.Trim() == item.Value))
                     {
                         int expid;
                         // A numeric value is read as a search expression id. If it does not parse

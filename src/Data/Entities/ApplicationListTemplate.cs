@@ -485,16 +485,16 @@ namespace ralmeVio.CMS.Data.Entities
 
         public static void DelApplicationListTemplateById(Guid Id)
         {
-            ApplicationListTemplate templates = GetApplicationListTemplateById(Id);
+            ApplicationListTemplate template = GetApplicationListTemplateById(Id);
             // The site id is captured before removal because the entity is gone afterwards. It
             // becomes "0" when no row was found or the row is a site-independent default.
-            string siteIdString = templates != null && templates.SiteId.HasValue? templates.SiteId.Value.ToString() : "0";
+            string siteIdString = template != null && template.SiteId.HasValue? template.SiteId.Value.ToString() : "0";
             // The keys are built from the row before it is removed.
-            var cacheItem = templates != null ? ListCacheKey(templates) : String.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteIdString);
-            var siteCacheItem = templates != null ? SiteListCacheKey(templates.SiteId, templates.SiteVersion) : cacheItem;
-            if (templates != null)
+            var cacheItem = template != null ? ListCacheKey(template) : String.Format("{0}_{1}", typeof(SectionTemplate).FullName, siteIdString);
+            var siteCacheItem = template != null ? SiteListCacheKey(template.SiteId, template.SiteVersion) : cacheItem;
+            if (template != null)
             {
-                Factory<DataCMSDataContext>.Remove(templates);
+                Factory<DataCMSDataContext>.Remove(template);
                 Factory<DataCMSDataContext>.SubmitChanges();
 
             }

@@ -348,9 +348,9 @@ namespace ralmeVio.CMS.Data.Entities
             Factory<DataCMSDataContext> cmsDataContext = new Factory<DataCMSDataContext>();
             // The query is materialised first, so the loop changes tracked entities of this
             // context, and the single SubmitChanges below writes them all.
-            List<StaticHtmlHistory> staticHtmlHistoryRoles = (from shh in cmsDataContext.FactoryContext.StaticHtmlHistories where shh.ModifiedById == userId select shh).ToList();
+            List<StaticHtmlHistory> staticHtmlHistories = (from shh in cmsDataContext.FactoryContext.StaticHtmlHistories where shh.ModifiedById == userId select shh).ToList();
 
-            foreach (StaticHtmlHistory staticHtmlHistory in staticHtmlHistoryRoles)
+            foreach (StaticHtmlHistory staticHtmlHistory in staticHtmlHistories)
             {
                 // The replacement user does not depend on the row, so every iteration returns the
                 // same result.

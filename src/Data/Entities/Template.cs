@@ -592,10 +592,10 @@ namespace ralmeVio.CMS.Data.Entities
             // every matching row, not just the current page.
             int totalRowCount = query.Count();
 
-            List<Template> sites = query.Skip(startRecordIndex)
+            List<Template> templates = query.Skip(startRecordIndex)
                 .Take(pageSize).ToList();
 
-            return new CustomDataSource(sites, totalRowCount);
+            return new CustomDataSource(templates, totalRowCount);
         }
 
         public List<PlaceHolder> TemplatePlaceHolders
