@@ -243,7 +243,7 @@ namespace ralmeVio.CMS.Data.Entities
             set
             {
                 Generator_PlaceHolder previousValue = this._PlaceHolder.Entity;
-                if (((object)previousValue != (object)value))
+                if ((previousValue != value))
                 {
                     this.SendPropertyChanging();
                     this._PlaceHolder.Entity = value;
